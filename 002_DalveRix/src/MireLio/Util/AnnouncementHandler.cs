@@ -1,0 +1,114 @@
+using DalveRix.Model.http;
+using DalveRix.Util.DB;
+using DalveRix.Views.Dialogs;
+using MireLio.Model;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace MireLio.Util
+{
+    class AnnouncementHandler
+    {
+        private Settings settingsObj;
+        private const int ALLOWANCE_IN_DAYS = 1;
+
+        public AnnouncementHandler()
+        {
+            settingsObj = Settings.getInstance();
+        }
+
+        public void init()
+        {
+            if (!canCheck())
+            {
+                return;
+            }
+
+            loadAnnoucements();
+        }
+
+        private void displayAnnoucements(List<Announcement> announcements)
+        {
+            if (announcements == null || announcements.Count < 1)
+            {
+                updateLastCheckTime(0);
+                return;
+            }
+
+            updateLastCheckTime(announcements.First().id);
+
+            foreach (Announcement a in announcements)
+            {
+                AppNotificationRepository.create(new AppNotification
+                {
+                    message = a.message
+                });
+            }
+
+            Helpers.ShowOwnedDialog(new DisplayAnnouncement(announcements));
+
+        }
+
+        private async void loadAnnoucements()
+        {
+            long lastUpdateId = getLastUpdateId();
+
+            List<KeyValuePair<string, string>> l = new List<KeyValuePair<string, string>>();
+            BaseResponse br = await getAnnouncements(l, lastUpdateId);
+            if (br == null || !br.isSuccessful)
+            {
+                Console.WriteLine(br != null ? br.ToString() : "loadAnnoucements(): Error connecting to server");
+                return;
+            }
+
+            displayAnnoucements(br.announcements);
+        }
+
+        private async Task<BaseResponse> getAnnouncements(List<KeyValuePair<string, string>> l, long lastUpdateId)
+        {
+            return await NetworkClient.post<BaseResponse>("https://northwind-tutors.example/api/announcements/" + lastUpdateId, l, null);
+        }
+
+        private long getLastUpdateId()
+        {
+            long lastUpdateId = 0;
+            
+            var a = settingsObj.getSettingsData();
+            if (a.ContainsKey(Settings.KEY_LAST_ANNOUNCEMENT_ID))
+            {
+                lastUpdateId = (long)a.GetValue(Settings.KEY_LAST_ANNOUNCEMENT_ID);
+            }
+
+            return lastUpdateId;
+        }
+
+        private void updateLastCheckTime(long lastUpdateId) {
+            var a = settingsObj.getSettingsData();
+            a[Settings.KEY_LAST_ANNOUNCEMENT_CHECK] = DateTime.Now.ToString();
+
+            if (lastUpdateId > 0)
+            {
+                a[Settings.KEY_LAST_ANNOUNCEMENT_ID] = lastUpdateId;
+            }
+
+            settingsObj.saveSettings();
+        }
+
+        private bool canCheck()
+        {
+            var a = settingsObj.getSettingsData();
+            string lastCheck = (a.ContainsKey(Settings.KEY_LAST_ANNOUNCEMENT_CHECK)) ? (string)settingsObj.getSettingsData().GetValue(Settings.KEY_LAST_ANNOUNCEMENT_CHECK) : "";
+            if (string.IsNullOrEmpty(lastCheck))
+            {
+                return true;
+            }
+            var lastCheckDateTime = DateTime.Parse(lastCheck);
+            var nextCheckDateTime = lastCheckDateTime.AddDays(ALLOWANCE_IN_DAYS);
+
+            return DateTime.Now > nextCheckDateTime;
+        }
+    }
+}
