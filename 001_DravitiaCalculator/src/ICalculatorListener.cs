@@ -1,0 +1,96 @@
+using Antlr4.Runtime.Misc;
+using Antlr4.Runtime.Tree;
+
+namespace Dravitia.Calculator
+{
+    /// <summary>Listener for the parse tree that CalculatorParser builds.</summary>
+    public interface ICalculatorListener : IParseTreeListener
+    {
+        void EnterCalculator([NotNull] CalculatorParser.CalculatorContext context);
+        void ExitCalculator([NotNull] CalculatorParser.CalculatorContext context);
+        void EnterUnary([NotNull] CalculatorParser.UnaryContext context);
+        void ExitUnary([NotNull] CalculatorParser.UnaryContext context);
+        void EnterUnaryPlus([NotNull] CalculatorParser.UnaryPlusContext context);
+        void ExitUnaryPlus([NotNull] CalculatorParser.UnaryPlusContext context);
+        void EnterFloor([NotNull] CalculatorParser.FloorContext context);
+        void ExitFloor([NotNull] CalculatorParser.FloorContext context);
+        void EnterCeil([NotNull] CalculatorParser.CeilContext context);
+        void ExitCeil([NotNull] CalculatorParser.CeilContext context);
+        void EnterAbs([NotNull] CalculatorParser.AbsContext context);
+        void ExitAbs([NotNull] CalculatorParser.AbsContext context);
+        void EnterRoundk([NotNull] CalculatorParser.RoundkContext context);
+        void ExitRoundk([NotNull] CalculatorParser.RoundkContext context);
+        void EnterRound([NotNull] CalculatorParser.RoundContext context);
+        void ExitRound([NotNull] CalculatorParser.RoundContext context);
+        void EnterTrunc([NotNull] CalculatorParser.TruncContext context);
+        void ExitTrunc([NotNull] CalculatorParser.TruncContext context);
+        void EnterSin([NotNull] CalculatorParser.SinContext context);
+        void ExitSin([NotNull] CalculatorParser.SinContext context);
+        void EnterCos([NotNull] CalculatorParser.CosContext context);
+        void ExitCos([NotNull] CalculatorParser.CosContext context);
+        void EnterTan([NotNull] CalculatorParser.TanContext context);
+        void ExitTan([NotNull] CalculatorParser.TanContext context);
+        void EnterCot([NotNull] CalculatorParser.CotContext context);
+        void ExitCot([NotNull] CalculatorParser.CotContext context);
+        void EnterSinh([NotNull] CalculatorParser.SinhContext context);
+        void ExitSinh([NotNull] CalculatorParser.SinhContext context);
+        void EnterCosh([NotNull] CalculatorParser.CoshContext context);
+        void ExitCosh([NotNull] CalculatorParser.CoshContext context);
+        void EnterTanh([NotNull] CalculatorParser.TanhContext context);
+        void ExitTanh([NotNull] CalculatorParser.TanhContext context);
+        void EnterArcsin([NotNull] CalculatorParser.ArcsinContext context);
+        void ExitArcsin([NotNull] CalculatorParser.ArcsinContext context);
+        void EnterArccos([NotNull] CalculatorParser.ArccosContext context);
+        void ExitArccos([NotNull] CalculatorParser.ArccosContext context);
+        void EnterArctan([NotNull] CalculatorParser.ArctanContext context);
+        void ExitArctan([NotNull] CalculatorParser.ArctanContext context);
+        void EnterArctan2([NotNull] CalculatorParser.Arctan2Context context);
+        void ExitArctan2([NotNull] CalculatorParser.Arctan2Context context);
+        void EnterArccot([NotNull] CalculatorParser.ArccotContext context);
+        void ExitArccot([NotNull] CalculatorParser.ArccotContext context);
+        void EnterExp([NotNull] CalculatorParser.ExpContext context);
+        void ExitExp([NotNull] CalculatorParser.ExpContext context);
+        void EnterLn([NotNull] CalculatorParser.LnContext context);
+        void ExitLn([NotNull] CalculatorParser.LnContext context);
+        void EnterEex([NotNull] CalculatorParser.EexContext context);
+        void ExitEex([NotNull] CalculatorParser.EexContext context);
+        void EnterLog([NotNull] CalculatorParser.LogContext context);
+        void ExitLog([NotNull] CalculatorParser.LogContext context);
+        void EnterRad([NotNull] CalculatorParser.RadContext context);
+        void ExitRad([NotNull] CalculatorParser.RadContext context);
+        void EnterDeg([NotNull] CalculatorParser.DegContext context);
+        void ExitDeg([NotNull] CalculatorParser.DegContext context);
+        void EnterSqrt([NotNull] CalculatorParser.SqrtContext context);
+        void ExitSqrt([NotNull] CalculatorParser.SqrtContext context);
+        void EnterSqr([NotNull] CalculatorParser.SqrContext context);
+        void ExitSqr([NotNull] CalculatorParser.SqrContext context);
+        void EnterExponent([NotNull] CalculatorParser.ExponentContext context);
+        void ExitExponent([NotNull] CalculatorParser.ExponentContext context);
+        void EnterNegExponent([NotNull] CalculatorParser.NegExponentContext context);
+        void ExitNegExponent([NotNull] CalculatorParser.NegExponentContext context);
+        void EnterPow([NotNull] CalculatorParser.PowContext context);
+        void ExitPow([NotNull] CalculatorParser.PowContext context);
+        void EnterMod([NotNull] CalculatorParser.ModContext context);
+        void ExitMod([NotNull] CalculatorParser.ModContext context);
+        void EnterWhole([NotNull] CalculatorParser.WholeContext context);
+        void ExitWhole([NotNull] CalculatorParser.WholeContext context);
+        void EnterSqRoot([NotNull] CalculatorParser.SqRootContext context);
+        void ExitSqRoot([NotNull] CalculatorParser.SqRootContext context);
+        void EnterMulDiv([NotNull] CalculatorParser.MulDivContext context);
+        void ExitMulDiv([NotNull] CalculatorParser.MulDivContext context);
+        void EnterParenthesis([NotNull] CalculatorParser.ParenthesisContext context);
+        void ExitParenthesis([NotNull] CalculatorParser.ParenthesisContext context);
+        void EnterMult([NotNull] CalculatorParser.MultContext context);
+        void ExitMult([NotNull] CalculatorParser.MultContext context);
+        void EnterAddSub([NotNull] CalculatorParser.AddSubContext context);
+        void ExitAddSub([NotNull] CalculatorParser.AddSubContext context);
+        void EnterNumber([NotNull] CalculatorParser.NumberContext context);
+        void ExitNumber([NotNull] CalculatorParser.NumberContext context);
+        void EnterPi([NotNull] CalculatorParser.PiContext context);
+        void ExitPi([NotNull] CalculatorParser.PiContext context);
+        void EnterEuler([NotNull] CalculatorParser.EulerContext context);
+        void ExitEuler([NotNull] CalculatorParser.EulerContext context);
+        void EnterCompileUnit([NotNull] CalculatorParser.CompileUnitContext context);
+        void ExitCompileUnit([NotNull] CalculatorParser.CompileUnitContext context);
+    }
+}
