@@ -31,6 +31,8 @@ public class CalculatorLexer : Lexer
     public override string GrammarFileName => "Calculator.g4";
     public override string[] RuleNames => Array.Empty<string>();
     public override IVocabulary Vocabulary => DefaultVocabulary;
+    public override int Line { get => line; set => line = value; }
+    public override int Column { get => column; set => column = value; }
 
     public override IToken NextToken()
     {

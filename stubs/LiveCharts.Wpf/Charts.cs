@@ -26,13 +26,10 @@ namespace LiveCharts.Wpf
 
     public class AxesCollection : System.Collections.ObjectModel.ObservableCollection<Axis> { }
 
-    public class CartesianChart : Control
+    public class CartesianChart : LiveCharts.Wpf.Charts.Base.Chart
     {
-        public SeriesCollection Series { get; set; }
         public AxesCollection AxisX { get; set; } = new AxesCollection();
         public AxesCollection AxisY { get; set; } = new AxesCollection();
-        public LegendLocation LegendLocation { get; set; }
-        public bool DisableAnimations { get; set; }
     }
 
     public static class DefaultGeometries
@@ -66,4 +63,15 @@ namespace LiveCharts.Wpf
     }
 
     public class PieSeries : Series { }
+}
+
+namespace LiveCharts.Wpf.Charts.Base
+{
+    /// <summary>What every chart holds: its series and how the legend and animations behave.</summary>
+    public abstract class Chart : Control
+    {
+        public SeriesCollection Series { get; set; }
+        public LegendLocation LegendLocation { get; set; }
+        public bool DisableAnimations { get; set; }
+    }
 }
