@@ -1,4 +1,3 @@
-using DalveRix.Domain;
 using MireLio.Util;
 
 namespace DalveRix.ExamBody

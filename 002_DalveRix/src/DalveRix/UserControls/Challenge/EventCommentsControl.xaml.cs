@@ -111,7 +111,7 @@ namespace DalveRix.UserControls.Challenge {
             }
         }
 
-        private void showState(AsyncStateType type, string title, string description = null, string actionLabel = null, Action action = null) {
+        private void showState(AsyncStateType type, string title, string description = null, string actionLabel = null, System.Action action = null) {
             asyncState.show(type, title, description, actionLabel, action);
             asyncState.Visibility = Visibility.Visible;
             // The Empty state leaves the scroll viewer visible, with the message at the top and
@@ -138,7 +138,7 @@ namespace DalveRix.UserControls.Challenge {
 
         private void scrollToEnd() {
             // Background priority defers the scroll until the new items have been laid out.
-            Dispatcher.BeginInvoke(new Action(() => commentScroll.ScrollToEnd()), DispatcherPriority.Background);
+            Dispatcher.BeginInvoke(new System.Action(() => commentScroll.ScrollToEnd()), DispatcherPriority.Background);
         }
 
         private async void LoadEarlier_Click(object sender, RoutedEventArgs e) {

@@ -154,7 +154,7 @@ namespace DalveRix.UserControls.Result
             {
                 return;
             }
-            Dispatcher.BeginInvoke(DispatcherPriority.Input, (Action)openResult);
+            Dispatcher.BeginInvoke(DispatcherPriority.Input, (System.Action)openResult);
         }
 
         private void openResult()

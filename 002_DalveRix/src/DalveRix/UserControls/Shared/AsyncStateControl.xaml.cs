@@ -22,7 +22,7 @@ namespace DalveRix.UserControls.Shared
         /// <summary>
         /// Replaced on every show call, including with null, which hides the button.
         /// </summary>
-        private Action onAction;
+        private System.Action onAction;
 
         public AsyncStateControl()
         {
@@ -30,7 +30,7 @@ namespace DalveRix.UserControls.Shared
         }
 
         public void show(AsyncStateType type, string title = null, string description = null,
-            string actionLabel = null, Action onAction = null, bool compact = false)
+            string actionLabel = null, System.Action onAction = null, bool compact = false)
         {
             this.onAction = onAction;
             // compact shrinks the surrounding margin from 24 to 12.

@@ -115,7 +115,7 @@ namespace DalveRix.UserControls.Shared
             }
 
             // Defer mouse-up semantics until UIA's provider call completes.
-            Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(invokeHostedAction));
+            Dispatcher.BeginInvoke(DispatcherPriority.Input, new System.Action(invokeHostedAction));
         }
 
         private void invokeHostedAction()

@@ -201,7 +201,7 @@ namespace DalveRix.UserControls.Shared
         {
             // The work is posted to the dispatcher so that state and controls are only touched on
             // the UI thread.
-            this.Dispatcher.BeginInvoke(new Action(() =>
+            this.Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 // Ignore events for anything we did not queue ourselves, and after a cancelled/idle session.
                 if (e.Cancelled || !ReferenceEquals(e.Prompt, currentPrompt) || state == ReaderState.Idle) return;

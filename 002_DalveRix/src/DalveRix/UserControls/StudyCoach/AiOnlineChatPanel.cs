@@ -128,7 +128,7 @@ namespace DalveRix.UserControls.StudyCoach
         {
             // Background priority runs after layout, so the rows just added are measured and
             // ScrollToEnd reaches the real last item.
-            Dispatcher.BeginInvoke(new Action(delegate { messageScroll.ScrollToEnd(); }), DispatcherPriority.Background);
+            Dispatcher.BeginInvoke(new System.Action(delegate { messageScroll.ScrollToEnd(); }), DispatcherPriority.Background);
         }
 
         private async Task resume()

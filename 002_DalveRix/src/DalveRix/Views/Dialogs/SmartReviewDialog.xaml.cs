@@ -30,14 +30,14 @@ namespace DalveRix.Views.Dialogs
         /// instead of closing.
         /// </summary>
         private readonly Func<PostExamReviewSummary, int> addToQueue;
-        private readonly Action openStudyCoach;
+        private readonly System.Action openStudyCoach;
         private readonly Action<PostExamReviewSummary> readRelatedMaterial;
 
         public SmartReviewDialog(List<PostExamReviewSummary> summaries,
             Action<PostExamReviewSummary> retryMissed = null,
             Action<PostExamReviewSummary> practiceWeakestTopic = null,
             Func<PostExamReviewSummary, int> addToQueue = null,
-            Action openStudyCoach = null,
+            System.Action openStudyCoach = null,
             Action<PostExamReviewSummary> readRelatedMaterial = null)
         {
             this.retryMissed = retryMissed;

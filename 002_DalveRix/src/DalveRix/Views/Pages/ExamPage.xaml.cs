@@ -100,7 +100,7 @@ namespace DalveRix.Views.Pages {
 
       readAloudExam = exam;
       readAloudQuestion = question;
-      Dispatcher.BeginInvoke(new Action(() => {
+      Dispatcher.BeginInvoke(new System.Action(() => {
         if (!IsLoaded) {
           return;
         }
@@ -163,7 +163,7 @@ namespace DalveRix.Views.Pages {
       Keyboard.Focus(this);
       // Focus is set again in a queued dispatcher call so page-level key handling works without a
       // click.
-      Dispatcher.BeginInvoke(new Action(() => {
+      Dispatcher.BeginInvoke(new System.Action(() => {
         if (!IsLoaded) {
           return;
         }
@@ -340,14 +340,14 @@ namespace DalveRix.Views.Pages {
           navigationKeyHandled = true;
           NextButton_Click(null, null);
           e.Handled = true;
-          Dispatcher.BeginInvoke(new Action(() => navigationKeyHandled = false));
+          Dispatcher.BeginInvoke(new System.Action(() => navigationKeyHandled = false));
           break;
         case Key.Left:
         case Key.P:
           navigationKeyHandled = true;
           PreviousButton_Click(null, null);
           e.Handled = true;
-          Dispatcher.BeginInvoke(new Action(() => navigationKeyHandled = false));
+          Dispatcher.BeginInvoke(new System.Action(() => navigationKeyHandled = false));
           break;
         case Key.R:
         case Key.S:

@@ -214,7 +214,7 @@ namespace DalveRix.Views.Pages
         /// Every state change hides the results list first; only the success branch of runSearch
         /// shows it again.
         /// </summary>
-        private void showState(AsyncStateType type, string title, string description = null, string actionLabel = null, Action action = null, bool compact = false)
+        private void showState(AsyncStateType type, string title, string description = null, string actionLabel = null, System.Action action = null, bool compact = false)
         {
             lbResults.Visibility = Visibility.Collapsed;
             asyncState.Visibility = Visibility.Visible;
