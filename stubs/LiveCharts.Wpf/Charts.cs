@@ -63,6 +63,13 @@ namespace LiveCharts.Wpf
     }
 
     public class PieSeries : Series { }
+
+    public class Gauge : Control
+    {
+        public double From { get; set; }
+        public double To { get; set; } = 100;
+        public double Value { get; set; }
+    }
 }
 
 namespace LiveCharts.Wpf.Charts.Base

@@ -92,21 +92,21 @@ namespace MireLio
         public const string PAYSTACK_CHECKOUT = "https://checkout.paystack.com/";
 
         public const string URL_BASE = "https://mirelio.com/";
-        public const string URL_BASE_API = "https://mirelio.com/api/";
+        public static readonly string URL_BASE_API = Util.KStrings.onServer("https://mirelio.com/api/");
 
-        public const string URL_ACTIVATE_API = URL_BASE_API + "offline-app/activate";
-        public const string URL_FEEDBACK_API = URL_BASE_API + "feedback/store";
-        public const string URL_GET_ANNOUNCEMENT_API = URL_BASE_API + "announcements";
+        public static readonly string URL_ACTIVATE_API = URL_BASE_API + "offline-app/activate";
+        public static readonly string URL_FEEDBACK_API = URL_BASE_API + "feedback/store";
+        public static readonly string URL_GET_ANNOUNCEMENT_API = URL_BASE_API + "announcements";
 
-        public const string URL_INIT_LICENSE_API = URL_BASE_API + "offline-app/init-license-payment";
+        public static readonly string URL_INIT_LICENSE_API = URL_BASE_API + "offline-app/init-license-payment";
 
-        public const string URL_SHOW_EVENT = URL_BASE_API + "events/show";
-        public const string URL_UPLOAD_EXAM_RESULT = URL_BASE_API + "offline-app/upload-exam-result";
+        public static readonly string URL_SHOW_EVENT = URL_BASE_API + "events/show";
+        public static readonly string URL_UPLOAD_EXAM_RESULT = URL_BASE_API + "offline-app/upload-exam-result";
 
         // WEB PAGE
-        public const string URL_PIN_ACTIVATE_PAGE = URL_BASE + "offline-app/activate";
-        public const string URL_OFFLINE_BASE = URL_BASE + "offline-app/index";
-        public const string URL_GOTO_MOCK = URL_BASE + "offline-app/goto-mock";
+        public static readonly string URL_PIN_ACTIVATE_PAGE = URL_BASE + "offline-app/activate";
+        public static readonly string URL_OFFLINE_BASE = URL_BASE + "offline-app/index";
+        public static readonly string URL_GOTO_MOCK = URL_BASE + "offline-app/goto-mock";
 
     }
 }

@@ -532,8 +532,8 @@ namespace MireLio
             slabFindTutor.Visibility = KStrings.IS_WHITE_LABEL ? Visibility.Collapsed : Visibility.Visible;
             // Career guidance and the forum also depend on partner switches in KStrings; the forum
             // hides whenever isOnlyBeceContent is true.
-            slabCareerGuidance.Visibility = isOnlyTheoreticalContent && KStrings.PARTNER_SHOW_CAREER_GUIDE ? Visibility.Visible : Visibility.Collapsed;
-            slabOnlineForum.Visibility = !isOnlyBeceContent && KStrings.PARTNER_SHOW_FORUM ? Visibility.Visible : Visibility.Collapsed;
+            slabCareerGuidance.Visibility = isOnlyTheoreticalContent && Util.KStrings.PARTNER_SHOW_CAREER_GUIDE ? Visibility.Visible : Visibility.Collapsed;
+            slabOnlineForum.Visibility = !isOnlyBeceContent && Util.KStrings.PARTNER_SHOW_FORUM ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>
@@ -850,7 +850,7 @@ namespace MireLio
         private static async Task<string> fetchSyllabusLive(SummarySubject subject)
         {
             // A null response or a blank syllabus yields the "No Record Found" text.
-            var fetched = await NetworkClient.get<Course>(KStrings.urlShowCourse(((Course)subject.data).id), null);
+            var fetched = await NetworkClient.get<Course>(Util.KStrings.urlShowCourse(((Course)subject.data).id), null);
             return string.IsNullOrWhiteSpace(fetched?.syllabus) ? "No Record Found" : fetched.syllabus;
         }
 

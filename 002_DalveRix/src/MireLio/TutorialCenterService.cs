@@ -28,7 +28,7 @@ namespace MireLio
                 new KeyValuePair<string, string>("app_version", "2027"),
             };
 
-            var response = await NetworkClient.post<GenericResponse<PaginatedData<Model.Center>>>("https://app.example/api/centers/index", request);
+            var response = await NetworkClient.post<GenericResponse<PaginatedData<Model.Center>>>(MireLio.Util.KStrings.onServer("https://app.example/api/centers/index"), request);
             // Success needs both the response flag and a non-null centre list; on failure, centers
             // is an empty list rather than null.
             return new CentersResult {

@@ -48,7 +48,7 @@ namespace DalveRix.Action
                 new KeyValuePair<string, string>("email", userProfile?.email ?? ""),
                 new KeyValuePair<string, string>("question_id", question.id.ToString()),
             };
-            return await NetworkClient.post<BaseResponse>("https://reports.example/api/report-error", data, loadingStatus);
+            return await NetworkClient.post<BaseResponse>(MireLio.Util.KStrings.onServer("https://reports.example/api/report-error"), data, loadingStatus);
         }
     }
 }

@@ -11,7 +11,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using MireLio.Model.Exam;
-using MireLio.Util.AppConfig;
 using DalveRix.UserControls.Result;
 
 

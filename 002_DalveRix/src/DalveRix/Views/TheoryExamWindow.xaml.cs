@@ -11,7 +11,6 @@ using DalveRix.Util.DB;
 using MireLio.Model;
 using MireLio.Model.Exam;
 using MireLio.Util;
-using MireLio.Util.Exam;
 using MireLio.Util.ReadAloud;
 using System;
 using System.Collections.Generic;
@@ -241,7 +240,7 @@ namespace DalveRix.Views
                 "Your answers are saved in Theory Results. You can continue this attempt later.",
                 "Leave",
                 "Keep answering",
-                danger: true);
+                isDestructive: true);
             if (!confirmed)
                 return false;
 

@@ -13,6 +13,7 @@ namespace MireLio.Model
         public int topics_count;
         public int sessions_count;
         public bool selected { get; set; }
+        public bool weakSubject { get; set; }
         public List<string> dummy { get; set; }
 
         /// <summary>

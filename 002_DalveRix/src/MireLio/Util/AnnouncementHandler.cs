@@ -69,7 +69,7 @@ namespace MireLio.Util
 
         private async Task<BaseResponse> getAnnouncements(List<KeyValuePair<string, string>> l, long lastUpdateId)
         {
-            return await NetworkClient.post<BaseResponse>("https://northwind-tutors.example/api/announcements/" + lastUpdateId, l, null);
+            return await NetworkClient.post<BaseResponse>(MireLio.Util.KStrings.onServer("https://northwind-tutors.example/api/announcements/" + lastUpdateId), l, null);
         }
 
         private long getLastUpdateId()

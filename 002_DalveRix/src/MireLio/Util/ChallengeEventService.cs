@@ -21,7 +21,7 @@ namespace MireLio.Util {
             string packageKey = package?.name ?? "utme";
 
             var response = await NetworkClient.get<GenericResponse<List<Event>>>(
-                "https://app.example/api/offline-app/challenge/events" + "?product_key=" + ActivationLogic.getInstance().getProductKey() +
+                MireLio.Util.KStrings.onServer("https://app.example/api/offline-app/challenge/events") + "?product_key=" + ActivationLogic.getInstance().getProductKey() +
                 $"&exam_content_id={examContentId}" +
                 "&package=" + Uri.EscapeDataString(packageKey));
 

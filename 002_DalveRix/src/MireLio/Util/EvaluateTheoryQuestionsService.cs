@@ -45,7 +45,7 @@ namespace MireLio.Util {
             }
 
             var response = await NetworkClient.postJson<TheoryEvaluationEnvelope>(
-                "https://content.app.example/api/theory-questions/evaluate", request, isLoading);
+                MireLio.Util.KStrings.onServer("https://content.app.example/api/theory-questions/evaluate"), request, isLoading);
 
             // A null response passes nulls here, which then fails because there is no data.
             var validationResult = validateResponses(

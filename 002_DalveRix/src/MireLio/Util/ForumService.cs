@@ -32,7 +32,7 @@ namespace MireLio.Util
 
         public static async Task<ListResult<ForumThread>> listThreads()
         {
-            var response = await NetworkClient.get<GenericResponse<PaginatedData<ForumThread>>>("https://community.example/forum/api/threads", null);
+            var response = await NetworkClient.get<GenericResponse<PaginatedData<ForumThread>>>(MireLio.Util.KStrings.onServer("https://community.example/forum/api/threads"), null);
             return new ListResult<ForumThread>
             {
                 isSuccessful = response.isSuccessful && response.data?.data != null,
@@ -52,7 +52,7 @@ namespace MireLio.Util
             parameters.Add(new KeyValuePair<string, string>("content", content));
             // Ties the new thread to whichever exam content is active when the call runs.
             parameters.Add(new KeyValuePair<string, string>("exam_content_id", Content.ContentSyncService.getInstance().getActiveExamContentId().ToString()));
-            return await NetworkClient.post<GenericResponse<ForumThread>>("https://community.example/forum/api/threads/store", parameters, null);
+            return await NetworkClient.post<GenericResponse<ForumThread>>(MireLio.Util.KStrings.onServer("https://community.example/forum/api/threads/store"), parameters, null);
         }
 
         public static async Task<List<Post>> listPosts(int threadId)

@@ -60,7 +60,7 @@ namespace MireLio.Util
         }
 
         /// <summary>Shuffles the list in place (Fisher-Yates).</summary>
-        public static void ShuffleList<T>(IList<T> list)
+        public static void ShuffleList<T>(this IList<T> list)
         {
             for (int i = list.Count - 1; i > 0; i--)
             {
@@ -69,11 +69,16 @@ namespace MireLio.Util
             }
         }
 
-        public static void log(string message) => Debug.WriteLine(DateTime.Now.ToString("s") + " " + message);
+        /// <summary>Writes the message to the debug output; show also writes it to the console.</summary>
+        public static void log(string message, bool show = false)
+        {
+            Debug.WriteLine(DateTime.Now.ToString("s") + " " + message);
+            if (show) Console.WriteLine(message);
+        }
 
         public static bool isInternetAvailable() => NetworkInterface.GetIsNetworkAvailable();
 
-        public static bool IsWindowOpen<T>() where T : Window => Application.Current.Windows.OfType<T>().Any();
+        public static bool IsWindowOpen<T>() => Application.Current.Windows.OfType<T>().Any();
 
         /// <summary>True when the page the app navigation frame shows is a T.</summary>
         public static bool IsPageOpen<T>() => AppNavigationService.getInstance()?.currentPageType == typeof(T);

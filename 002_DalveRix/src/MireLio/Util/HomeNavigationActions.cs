@@ -19,7 +19,6 @@ using MireLio.Model.Content;
 using MireLio.Util.Content;
 using MireLio.Util.Theme;
 using DalveRix.Views.Dialogs;
-using DalveRix.Views.Launchers;
 using DalveRix.Views.Pages;
 using DalveRix.Views.Pages.OnlineEvents;
 

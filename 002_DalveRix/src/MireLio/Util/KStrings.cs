@@ -174,36 +174,40 @@ namespace MireLio.Util
         // Web URLs
 
 
-        public const string URL_BASE = "https://mirelio.com/";
+        // MIRELIO_SERVER_URL (e.g. http://localhost:5080/) points the web and content endpoints at another server.
+        private static readonly string SERVER_URL = Environment.GetEnvironmentVariable("MIRELIO_SERVER_URL")?.TrimEnd('/');
+        internal static string onServer(string url) => string.IsNullOrEmpty(SERVER_URL) ? url : SERVER_URL + new Uri(url).PathAndQuery;
+
+        public static readonly string URL_BASE = onServer("https://mirelio.com/");
 
         /// <summary>
         /// These endpoints are written out in full rather than built from URL_BASE or URL_BASE_API,
         /// so changing the base constants does not update them.
         /// </summary>
-        public const string URL_BASE_API = "https://mirelio.com/api/";
-        public const string URL_ACTIVATE_API = "https://mirelio.com/api/offline-app/activate";
-        public const string URL_FEEDBACK_API = "https://mirelio.com/api/feedback/store";
-        public const string URL_REPORT_ERROR = "https://mirelio.com/api/report-error";
-        public const string URL_GET_ANNOUNCEMENT_API = "https://mirelio.com/api/announcements";
-        public const string URL_INIT_LICENSE_API = "https://mirelio.com/api/offline-app/init-license-payment";
-        public const string URL_VERIFY_PAYMENT_REFERENCE = "https://mirelio.com/api/offline-app/verify-payment-reference";
-        public const string URL_SHOW_EVENT = "https://mirelio.com/api/events/show";
-        public const string URL_UPLOAD_EXAM_RESULT = "https://mirelio.com/api/offline-app/upload-exam-result";
+        public static readonly string URL_BASE_API = onServer("https://mirelio.com/api/");
+        public static readonly string URL_ACTIVATE_API = onServer("https://mirelio.com/api/offline-app/activate");
+        public static readonly string URL_FEEDBACK_API = onServer("https://mirelio.com/api/feedback/store");
+        public static readonly string URL_REPORT_ERROR = onServer("https://mirelio.com/api/report-error");
+        public static readonly string URL_GET_ANNOUNCEMENT_API = onServer("https://mirelio.com/api/announcements");
+        public static readonly string URL_INIT_LICENSE_API = onServer("https://mirelio.com/api/offline-app/init-license-payment");
+        public static readonly string URL_VERIFY_PAYMENT_REFERENCE = onServer("https://mirelio.com/api/offline-app/verify-payment-reference");
+        public static readonly string URL_SHOW_EVENT = onServer("https://mirelio.com/api/events/show");
+        public static readonly string URL_UPLOAD_EXAM_RESULT = onServer("https://mirelio.com/api/offline-app/upload-exam-result");
         /// <summary>
         /// Uri.EscapeDataString keeps the reference inside one path segment. For example, "a/b" is
         /// sent as "a%2Fb".
         /// </summary>
-        public static string urlExamLaunch(string reference) => "https://mirelio.com/api/exams/" + Uri.EscapeDataString(reference) + "/launch";
+        public static string urlExamLaunch(string reference) => onServer("https://mirelio.com/api/exams/") + Uri.EscapeDataString(reference) + "/launch";
         public const string URL_PIN_ACTIVATE_PAGE = "https://mirelio.com/offline-app/activate";
         public const string URL_OFFLINE_BASE = "https://mirelio.com/offline-app/index";
         public const string URL_GOTO_MOCK = "https://mirelio.com/offline-app/goto-mock";
 
         //CONTENT API URLS
-        public const string CONTENT_BASE_URL = "https://content.mirelio.com/";
+        public static readonly string CONTENT_BASE_URL = onServer("https://content.mirelio.com/");
         /// <summary>
         /// Content-server endpoints; the helpers below build on CONTENT_BASE_URL instead.
         /// </summary>
-        public const string URL_LIST_PACKAGES = "https://content.mirelio.com/api/contents/packages";
+        public static readonly string URL_LIST_PACKAGES = onServer("https://content.mirelio.com/api/contents/packages");
 
         /// <summary>
         /// The id is formatted straight into the path. For example, course 12 gives
@@ -211,17 +215,17 @@ namespace MireLio.Util
         /// </summary>
         public static string urlDownloadCourse(int courseId) => CONTENT_BASE_URL + $"api/contents/courses/{courseId}/download";
         public static string urlShowCourse(int courseId) => CONTENT_BASE_URL + $"api/courses/{courseId}";
-        public const string URL_EVALUATE_THEORY_QUESTIONS = "https://content.mirelio.com/api/theory-questions/evaluate";
+        public static readonly string URL_EVALUATE_THEORY_QUESTIONS = onServer("https://content.mirelio.com/api/theory-questions/evaluate");
 
         public static string urlStoreQuestionComment(int questionId) => CONTENT_BASE_URL + $"api/questions/{questionId}/comments/store";
 
         //USER
-        public const string URL_REGISTER_APP_USER = "https://mirelio.com/api/offline-app/register";
+        public static readonly string URL_REGISTER_APP_USER = onServer("https://mirelio.com/api/offline-app/register");
 
-        public const string URL_LIST_CENTERS = "https://mirelio.com/api/centers/index";
+        public static readonly string URL_LIST_CENTERS = onServer("https://mirelio.com/api/centers/index");
 
         //EVENT
-        public const string URL_CHALLENGE_EVENT_INDEX = "https://mirelio.com/api/offline-app/challenge/events";
+        public static readonly string URL_CHALLENGE_EVENT_INDEX = onServer("https://mirelio.com/api/offline-app/challenge/events");
         /// <summary>
         /// Built from URL_BASE_API. For example, event 7 gives
         /// "offline-app/challenge/leader-board/7".
@@ -230,16 +234,16 @@ namespace MireLio.Util
         public static string urlEventComments(int eventId) => URL_BASE_API + $"offline-app/events/{eventId}/comments";
 
         //FORUM
-        private const string FORUM_API_URL = "https://mirelio.com/forum/api/";
+        private static readonly string FORUM_API_URL = onServer("https://mirelio.com/forum/api/");
 
         /// <summary>
         /// The forum constants are written in full, while the helpers below concatenate onto the
         /// private FORUM_API_URL.
         /// </summary>
-        public const string URL_FORUM_LIST_THREADS = "https://mirelio.com/forum/api/threads";
+        public static readonly string URL_FORUM_LIST_THREADS = onServer("https://mirelio.com/forum/api/threads");
 
         public static string urlForumFavouriteThread(int threadId) => FORUM_API_URL + $"threads/{threadId}/favourite";
-        public const string URL_FORUM_CREATE_THREAD = "https://mirelio.com/forum/api/threads/store";
+        public static readonly string URL_FORUM_CREATE_THREAD = onServer("https://mirelio.com/forum/api/threads/store");
         /// <summary>
         /// urlForumListPosts and urlForumCreatePost return identical strings for the same thread
         /// id.

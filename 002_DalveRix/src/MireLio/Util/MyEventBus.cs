@@ -31,4 +31,10 @@ namespace MireLio.Util
             foreach (var handler in current) handler(message);
         }
     }
+
+    /// <summary>Names for the EventMessage ids that the user services post.</summary>
+    static class MessageType
+    {
+        public const int USER_PROFILE_CHANGED = EventMessage.EVENT_ACTIVE_USER_CHANGED;
+    }
 }

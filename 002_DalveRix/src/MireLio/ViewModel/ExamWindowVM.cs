@@ -24,6 +24,7 @@ namespace MireLio.ViewModel {
         private Timer myTimer;
         private string countDown;
         private readonly ExamPage examPage;
+        private readonly ExamWindow examWindow;
         private bool isSubmitting;
 
         public ExamSession examSession { get; set; }
@@ -51,12 +52,16 @@ namespace MireLio.ViewModel {
             }
         }
 
+        public ExamWindowVM(ExamSession examSession, ExamWindow examWindow) : this(examSession, (ExamPage)null) {
+            this.examWindow = examWindow;
+        }
+
         private void timerTick(long timeSecs) {
             examSession.elapsedSeconds++;
             TimeSpan remaining = TimeSpan.FromSeconds(timeSecs);
             CountDown = string.Format("{0:D2}:{1:D2}:{2:D2}", (int)remaining.TotalHours, remaining.Minutes, remaining.Seconds);
             if (examSession.elapsedSeconds % 5 == 0) {
-                examPage.checkpointVisibleQuestionTime();
+                examPage?.checkpointVisibleQuestionTime();
                 PendingExamService.getInstance().save(examSession);
             }
             if (timeSecs <= 0) {
@@ -104,7 +109,7 @@ namespace MireLio.ViewModel {
             }
             PendingExamService.getInstance().remove();
             ExamResult finalExamResult = ExamResult.generate(examSession);
-            examPage.setSubmitting(true);
+            examPage?.setSubmitting(true);
 
             List<PostExamReviewSummary> reviewSummaries;
             try {
@@ -122,13 +127,14 @@ namespace MireLio.ViewModel {
             } catch (Exception ex) {
                 Helpers.log("ExamWindowVM.submitNow() error: " + ex.Message, false);
                 isSubmitting = false;
-                examPage.setSubmitting(false);
-                examPage.showStatus("Could not save your result. Please try submitting again.");
+                examPage?.setSubmitting(false);
+                examPage?.showStatus("Could not save your result. Please try submitting again.");
                 return;
             }
 
             if (examSession.IsTutorExam && !examSession.showResult) {
                 AppNavigationService.getInstance()?.goHome();
+                examWindow?.Close();
                 Helpers.ShowOwnedDialog(new ExamCompletionMessage(finalExamResult));
                 new UploadExamResult(finalExamResult).run(success => { });
             } else {
@@ -137,7 +143,7 @@ namespace MireLio.ViewModel {
                     new UploadExamResult(finalExamResult).run(success => { });
                 }
                 new ResultWindow(finalExamResult, reviewSummaries).ShowResultDialog();
-                examPage.setSubmitting(false);
+                examPage?.setSubmitting(false);
             }
         }
 

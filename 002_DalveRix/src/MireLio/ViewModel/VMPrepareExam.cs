@@ -5,12 +5,14 @@ using MireLio.Model;
 using MireLio.Model.Exam;
 using MireLio.UserControls.PrepareExam;
 using MireLio.Util;
+using MireLio.Views;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace MireLio.ViewModel {
@@ -20,6 +22,7 @@ namespace MireLio.ViewModel {
         private const int EVENT_START_EXAM = 3;
 
         private PrepareExamPage prepareExamPage;
+        private PrepareExamWindow2 prepareExamWindow2;
         private FileReader fileReader;
         public ObservableCollection<Course> _coursesList;
         private ExamSession examSession;
@@ -39,9 +42,16 @@ namespace MireLio.ViewModel {
 
         private Dictionary<int, ItemSelectedCoursesCtrl> itemSelectedCourses = new Dictionary<int, ItemSelectedCoursesCtrl>();
 
-        public VMPrepareExam(PrepareExamPage prepareExamPage) {
+        public VMPrepareExam(PrepareExamPage prepareExamPage) : this(prepareExamPage.activeContent, prepareExamPage, null) {
+        }
+
+        public VMPrepareExam(PrepareExamWindow2 prepareExamWindow2) : this(prepareExamWindow2.activeContent, null, prepareExamWindow2) {
+        }
+
+        private VMPrepareExam(string activeContent, PrepareExamPage prepareExamPage, PrepareExamWindow2 prepareExamWindow2) {
             this.prepareExamPage = prepareExamPage;
-            examSession = new ExamSession(prepareExamPage.activeContent, false);
+            this.prepareExamWindow2 = prepareExamWindow2;
+            examSession = new ExamSession(activeContent, false);
             genericCommand = new GenericCommand(executeCommand, null);
             fileReader = new FileReader(examSession.activeContent);
             listCourseYearsConverter = new ListCourseYearsConverter();
@@ -49,12 +59,21 @@ namespace MireLio.ViewModel {
             showContent();
         }
 
+        private SetOptionsCtrl setOptionsCtrl => prepareExamPage?.setOptionsCtrl ?? prepareExamWindow2.setOptionsCtrl;
+        private Panel selectedCourseContainer => prepareExamPage?.selectedCourseContainer ?? prepareExamWindow2.selectedCourseContainer;
+        private TextBlock tbNoItemSelected => prepareExamPage?.tbNoItemSelected ?? prepareExamWindow2.tbNoItemSelected;
+        private string[] defaultSelectedCourses => prepareExamPage != null ? prepareExamPage.defaultSelectedCourses : prepareExamWindow2.defaultSelectedCourses;
+
+        private void showStatus(string message) {
+            if (prepareExamPage != null) prepareExamPage.showStatus(message); else MessageBox.Show(message);
+        }
+
         private void executeCommand(object param) {
             Console.WriteLine("executeCommand, Param = " + (param != null ? param.ToString() : null));
         }
 
         public void init() {
-            prepareExamPage.setOptionsCtrl.setExamSession(examSession);
+            setOptionsCtrl.setExamSession(examSession);
         }
 
         public void onWindowClosed() {
@@ -76,9 +95,9 @@ namespace MireLio.ViewModel {
                 return;
             }
             courses = filterContent(courses);
-            if (prepareExamPage.defaultSelectedCourses != null) {
+            if (defaultSelectedCourses != null) {
                 foreach (Course course in courses) {
-                    if (prepareExamPage.defaultSelectedCourses.Contains(course.course_code)) {
+                    if (defaultSelectedCourses.Contains(course.course_code)) {
                         course.selected = true;
                     }
                 }
@@ -118,15 +137,15 @@ namespace MireLio.ViewModel {
 
         private void startExam(ExamSession examSession) {
             if (Helpers.IsPageOpen<ExamPage>()) {
-                prepareExamPage.showStatus("There's an ongoing exam, you need to complete it before starting a new one");
+                showStatus("There's an ongoing exam, you need to complete it before starting a new one");
                 return;
             }
             if (itemSelectedCourses.Count < 1) {
-                prepareExamPage.showStatus("Please select exam subjects");
+                showStatus("Please select exam subjects");
                 return;
             }
             List<Exams> examsList = new List<Exams>();
-            foreach (ItemSelectedCoursesCtrl item in prepareExamPage.selectedCourseContainer.Children) {
+            foreach (ItemSelectedCoursesCtrl item in selectedCourseContainer.Children) {
                 Exams exam = item.exam;
                 PrepareExamUtil prepareExamUtil = new PrepareExamUtil(fileReader, exam.course.id, exam.courseYear.id, examSession.shuffle, exam.selectedNumOfQuestion, item.courseYearsList, item.selectedTopics);
                 List<Question> questions = prepareExamUtil.prepareExamQuestions();
@@ -141,16 +160,21 @@ namespace MireLio.ViewModel {
                 }
             }
             if (examsList.Count <= 0) {
-                prepareExamPage.showStatus("No question found for the selected subjects and topics");
+                showStatus("No question found for the selected subjects and topics");
                 return;
             }
             examSession.examsList = examsList;
+            if (prepareExamWindow2 != null) {
+                new ExamWindow(examSession).Show();
+                prepareExamWindow2.Close();
+                return;
+            }
             AppNavigationService.getInstance()?.navigateTo(new ExamPage(examSession), true);
         }
 
         private void courseSelected(Course course) {
             if (itemSelectedCourses.ContainsKey(course.id)) {
-                prepareExamPage.selectedCourseContainer.Children.Remove(itemSelectedCourses[course.id]);
+                selectedCourseContainer.Children.Remove(itemSelectedCourses[course.id]);
                 itemSelectedCourses.Remove(course.id);
                 toggleVisibility();
                 return;
@@ -162,18 +186,18 @@ namespace MireLio.ViewModel {
             List<Topic> topics = fileReader.readCourseTopicFile(course.id);
             ItemSelectedCoursesCtrl item = new ItemSelectedCoursesCtrl(course, courseYears, topics);
             itemSelectedCourses.Add(course.id, item);
-            prepareExamPage.selectedCourseContainer.Children.Add(item);
+            selectedCourseContainer.Children.Add(item);
             toggleVisibility();
         }
 
         private void toggleVisibility() {
             if (itemSelectedCourses == null || itemSelectedCourses.Count < 1) {
-                prepareExamPage.tbNoItemSelected.Visibility = Visibility.Visible;
-                prepareExamPage.selectedCourseContainer.Visibility = Visibility.Hidden;
+                tbNoItemSelected.Visibility = Visibility.Visible;
+                selectedCourseContainer.Visibility = Visibility.Hidden;
                 return;
             }
-            prepareExamPage.tbNoItemSelected.Visibility = Visibility.Hidden;
-            prepareExamPage.selectedCourseContainer.Visibility = Visibility.Visible;
+            tbNoItemSelected.Visibility = Visibility.Hidden;
+            selectedCourseContainer.Visibility = Visibility.Visible;
         }
     }
 }

@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using DalveRix.Util.DB;
 using DalveRix.Views.Dialogs;
 using MireLio.Util;
+using MireLio.Views.Dialogs;
 using MireLio.Util.Content;
 using MireLio.Util.Theme;
 using MireLio.Util.Users;
@@ -46,7 +47,7 @@ public partial class SplashScreen : Window
             // The hidden splash owns the dialog; a result other than true shuts down the
             // application.
             Hide();
-            if (KStrings.IS_RALTATRA
+            if (Util.KStrings.IS_RALTATRA
                 ? !new RaltaTraLoginWindow(false)
                 {
                     Owner = this

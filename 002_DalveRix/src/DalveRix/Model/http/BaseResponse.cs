@@ -1,6 +1,7 @@
 /*
- * The server's reply envelope: success flag and message, the payment fields (reference and the
- * checkout redirect_url) and the announcements list that the announcements endpoint fills.
+ * The server's reply envelope: success flag and message, the payment fields (reference, the
+ * checkout redirect_url and the activation_code of a confirmed payment), the server's time and the
+ * announcements list that the announcements endpoint fills.
  */
 using System.Collections.Generic;
 using MireLio.Model;
@@ -23,6 +24,8 @@ namespace DalveRix.Model.http
         public string message { get; set; }
         public string reference { get; set; }
         public string redirect_url { get; set; }
+        public string activation_code { get; set; }
+        public string time { get; set; }
         public List<Announcement> announcements { get; set; }
 
         public override string ToString()

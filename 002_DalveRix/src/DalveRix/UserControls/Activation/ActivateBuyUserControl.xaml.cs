@@ -160,7 +160,7 @@ namespace DalveRix.UserControls.Activation
         /// </summary>
         private async Task<BaseResponse> generatePaymentReference(string productKey)
         {
-            String genReferenceUrl = "https://licensing.example/api/offline-app/init-license-payment";
+            String genReferenceUrl = MireLio.Util.KStrings.onServer("https://licensing.example/api/offline-app/init-license-payment");
 
             // The form names the product key and asks for the platform checkout; white-label
             // builds add the partner name, matching the link built in the constructor.

@@ -304,7 +304,7 @@ namespace DalveRix.UserControls.StudyCoach
                 {
                     setError(ex.message(), true); // retains pendingPrompt
                 }
-                else if (ex.kind == AiApiErrorKind.RateLimit || ex.kind == AiApiErrorKind.Auth ||
+                else if (ex.kind == AiApiErrorKind.RateLimit || ex.kind == AiApiErrorKind.Authentication ||
                          ex.kind == AiApiErrorKind.Permission || ex.kind == AiApiErrorKind.NotFound)
                 {
                     setError(ex.message());

@@ -34,7 +34,7 @@ namespace DalveRix.Util.DB
                 + " WHERE " + string.Join(" AND ", columns(where, null).Select(c => c + " = @" + c));
         }
 
-        public static void fillParams(SQLiteCommand command, object data, IEnumerable<string> fillable)
+        public static void fillParams(SQLiteCommand command, object data, IEnumerable<string> fillable = null)
         {
             foreach (var name in columns(data, fillable))
             {

@@ -48,7 +48,7 @@ namespace DalveRix.Views.Dialogs {
                 new KeyValuePair<string, string>("event_code", eventCode),
             };
 
-            var response = await NetworkClient.post<GenericResponse<Event>>("https://learning-portal.example/api/events/show",
+            var response = await NetworkClient.post<GenericResponse<Event>>(MireLio.Util.KStrings.onServer("https://learning-portal.example/api/events/show"),
                             postData, setBtnLoading);
 
             return response;

@@ -26,7 +26,7 @@ namespace DalveRix.Views.Dialogs
 
         private async Task<BaseResponse> uploadFeedback(List<KeyValuePair<string, string>> l)
         {
-            return await NetworkClient.post<BaseResponse>("https://feedback-portal.example/api/feedback/store", l);
+            return await NetworkClient.post<BaseResponse>(MireLio.Util.KStrings.onServer("https://feedback-portal.example/api/feedback/store"), l);
         }
 
         /// <summary>

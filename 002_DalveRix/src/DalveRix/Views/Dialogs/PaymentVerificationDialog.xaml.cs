@@ -101,7 +101,7 @@ namespace DalveRix.Views.Dialogs {
                 new KeyValuePair<string, string>("reference", reference),
             };
 
-            var endpoint = "https://learning-portal.example/api/offline-app/verify-payment-reference";
+            var endpoint = MireLio.Util.KStrings.onServer("https://learning-portal.example/api/offline-app/verify-payment-reference");
             var response = await NetworkClient.post<BaseResponse>(endpoint, postData, null);
 
             return response;

@@ -157,7 +157,7 @@ public partial class StudyCoachDialog : Page
 
         // The subject and topic names from the fresh context are passed so the detector can
         // recognise them in the user's text.
-        string intent = StudyCoachIntentDetector.detect(input, context.subjectNames, context.topicNames);
+        StudyCoachDetectedIntent intent = StudyCoachIntentDetector.detect(input, context.subjectNames, context.topicNames);
         string reply = StudyCoachTemplateService.respond(intent, context);
         addCoachMessage(reply);
     }

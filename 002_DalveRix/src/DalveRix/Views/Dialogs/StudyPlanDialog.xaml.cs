@@ -6,7 +6,6 @@
  * home before the practice begins.
  */
 using DalveRix.Action;
-using DalveRix.Controller;
 using DalveRix.UserControls;
 using DalveRix.UserControls.Shared;
 using MireLio.Model;

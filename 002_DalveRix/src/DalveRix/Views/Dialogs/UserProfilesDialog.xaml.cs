@@ -179,7 +179,7 @@ namespace DalveRix.Views.Dialogs
             {
                 // In GuidED mode, profiles are added through the login window instead of the form,
                 // and the list is refreshed whatever that window returns.
-                new RaltaTraLoginWindow(true) { Owner = Application.Current.MainWindow }.ShowDialog();
+                new MireLio.Views.Dialogs.RaltaTraLoginWindow(true) { Owner = Application.Current.MainWindow }.ShowDialog();
                 refresh();
                 return;
             }

@@ -330,7 +330,7 @@ namespace DalveRix.Views.Pages {
     /// the event unhandled.
     /// </summary>
     private void keyDown(object sender, KeyEventArgs e) {
-      if (e.IsRepeat || navigationKeyHandled) {
+      if (e.IsRepeat || navigationKeyHandled || e.OriginalSource is TextBox) {
         return;
       }
 

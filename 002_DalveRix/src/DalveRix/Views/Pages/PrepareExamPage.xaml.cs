@@ -26,6 +26,7 @@ namespace DalveRix.Views.Pages {
       this.defaultSelectedCourses = defaultSelectedCourses;
       vMPrepareExam = new VMPrepareExam(this);
       InitializeComponent();
+      listCoursesCtrl.ItemsSource = vMPrepareExam.coursesList;
       Resources.Add("myConverter", vMPrepareExam.listCourseYearsConverter);
       vMPrepareExam.init();
       setOptionsCtrl.error += showStatus;
@@ -34,6 +35,17 @@ namespace DalveRix.Views.Pages {
 
     private void Page_Unloaded(object sender, RoutedEventArgs e) {
       vMPrepareExam.onWindowClosed();
+    }
+
+    /// <summary>
+    /// A click toggles the course in the exam; the selection is cleared so the same course can be
+    /// clicked again.
+    /// </summary>
+    private void listCoursesCtrl_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+      if (!(listCoursesCtrl.SelectedItem is Course course)) return;
+      course.selected = !course.selected;
+      MyEventBus.post(new EventMessage(course.selected ? EventMessage.EVENT_COURSE_SELECTED : EventMessage.EVENT_COURSE_DESELECTED, course));
+      listCoursesCtrl.SelectedIndex = -1;
     }
 
     public void showStatus(string message) {

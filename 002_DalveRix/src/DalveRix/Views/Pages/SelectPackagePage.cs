@@ -6,7 +6,6 @@
  * panels around the fetch. render rebuilds the cards from packages each time, marking the package
  * the sync service reports as active. A card's button opens the content page for its package.
  */
-using MireLio.DAO.Content;
 using MireLio.Model.Content;
 using MireLio.Util;
 using MireLio.Util.Content;

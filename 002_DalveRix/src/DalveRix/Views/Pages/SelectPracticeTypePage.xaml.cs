@@ -16,12 +16,8 @@ using MireLio.Util;
 using DalveRix.Views.Dialogs;
 using MireLio.Model.Exam;
 using MaterialDesignThemes.Wpf;
-using DalveRix.Shared;
 using MireLio.Model;
-using MireLio.Model.Exam.Summary;
-using MireLio.Util.Firebase;
 using MireLio.Util.Users;
-using DalveRix.Views.Shared;
 using Button = System.Windows.Controls.Button;
 using DalveRix.Views.Pages;
 

@@ -21,11 +21,11 @@ namespace DalveRix.Views.Pages
         public ObservableCollection<SummarySubject> summarySubjectList { get; set; }
         public String title { get; set; }
         readonly Action<SummarySubject> onSelected;
-        public SummarySubjectSelectPage(ObservableCollection<SummarySubject> summarySubjectList, String title, Action<SummarySubject> onSelected)
+        public SummarySubjectSelectPage(ObservableCollection<SummarySubject> summarySubjectList, String title, Action<SummarySubject> onSelect)
         {
             this.summarySubjectList = summarySubjectList;
             this.title = title;
-            this.onSelected = onSelected;
+            this.onSelected = onSelect;
             InitializeComponent();
             pageHeader.Title = title;
             this.DataContext = this;

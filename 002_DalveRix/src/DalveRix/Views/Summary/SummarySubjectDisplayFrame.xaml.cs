@@ -9,7 +9,6 @@
 using DalveRix.Views.Dialogs;
 using MireLio.Model;
 using MireLio.Util;
-using MireLio.Util.Math;
 using MireLio.Util.ReadAloud;
 using System;
 using System.Collections.ObjectModel;

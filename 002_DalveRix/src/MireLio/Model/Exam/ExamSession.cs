@@ -1,4 +1,3 @@
-using MireLio.Model.Link;
 using MireLio.Util;
 using Newtonsoft.Json;
 using System;
@@ -43,6 +42,8 @@ namespace MireLio.Model.Exam
         public int duration { get; set; }
 
         public string activeContent { get; set; }
+        public int examContentId { get; set; }
+        public string examType { get; set; }
 
         public string mode { 
             get { return _mode; } 
@@ -60,6 +61,19 @@ namespace MireLio.Model.Exam
         {
             this.activeContent = activeContent;
             this.IsTutorExam = isTutorExam;
+            switch (activeContent)
+            {
+                case CONTENT_MODE_WAEC: examContentId = 3; break;
+                case CONTENT_MODE_BECE: examContentId = 4; break;
+                case CONTENT_MODE_NCEE: examContentId = 2; break;
+                case CONTENT_MODE_JAMB_LITERATURE: examContentId = 5; break;
+                default: examContentId = 1; break;
+            }
+        }
+
+        public static string displayLabelFor(string activeContent)
+        {
+            return string.IsNullOrEmpty(activeContent) ? CONTENT_MODE_JAMB : activeContent;
         }
 
         /// <summary>
@@ -93,6 +107,9 @@ namespace MireLio.Model.Exam
         public int totalNumOfQuestions { get; set; }
         public int totalAttempted { get; set; }
         public int totalVisited { get; set; }
+        public int elapsedSeconds { get; set; }
+        public bool showResult { get; set; } = true;
+        public bool canSave { get { return !isProcessed; } }
 
         public void setReview(bool review = true)
         {
@@ -141,6 +158,24 @@ namespace MireLio.Model.Exam
             {
                 return (MODE_PRACTICE.Equals(mode));
             }
+        }
+
+        public bool isStudy { get { return MODE_STUDY.Equals(mode); } }
+        public bool isExam { get { return MODE_EXAM.Equals(mode); } }
+        public bool isReview { get { return MODE_REVIEW.Equals(mode); } }
+
+        /// <summary>
+        /// A submitted session (mode Review) reveals every question; practice reveals a question once
+        /// it is attempted.
+        /// </summary>
+        public bool shouldRevealExplanationForQuestion(Question question)
+        {
+            return showExplanation || isReview || (isPractice && question.isAttempted);
+        }
+
+        public bool shouldHighlightOptionsForQuestion(Question question)
+        {
+            return showMarkings() || isReview || (isPractice && question.isAttempted);
         }
 
         /// <summary>

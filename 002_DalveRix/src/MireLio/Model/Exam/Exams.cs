@@ -49,6 +49,21 @@ namespace MireLio.Model.Exam
         }
 
         /// <summary>
+        /// Sessions by id that supplied the questions of a mixed-session exam; null for one session.
+        /// </summary>
+        public Dictionary<int, CourseYear> sourceSessions { get; set; }
+
+        public CourseYear getSourceSession(Question question)
+        {
+            return sourceSessions != null && sourceSessions.TryGetValue(getSourceSessionId(question), out CourseYear session) ? session : courseYear;
+        }
+
+        public int getSourceSessionId(Question question)
+        {
+            return question.course_session_id != 0 ? question.course_session_id : (courseYear != null ? courseYear.id : 0);
+        }
+
+        /// <summary>
         /// The number of questions the user got correctly
         /// </summary>
         public int scoreCount { get; set; }

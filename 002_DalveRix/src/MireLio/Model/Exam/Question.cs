@@ -5,6 +5,7 @@ namespace MireLio.Model.Exam
 {
     public class Question
     {
+        public int id { get; set; }
         public int question_no { get; set; }
         public int topicId = 0;
         public string topic_id { get { return topicId + ""; } set { topicId = int.Parse(string.IsNullOrEmpty(value) || value.ToLower() == "null" ? "0" : value); } }
@@ -17,6 +18,7 @@ namespace MireLio.Model.Exam
         public string option_e { get; set; }
         public string answer { get; set; }
         public string answer_meta { get; set; }
+        public string video_link { get; set; }
         public int timeSpent { get; set; }
         public int arrangement_no { get; set; }
         public bool isCorrect()

@@ -1,8 +1,10 @@
+using MireLio.Util;
+using Newtonsoft.Json;
 using System;
 
 namespace MireLio.Model.Exam
 {
-    public class TheoryQuestion
+    public class TheoryQuestion : ObservableObject
     {
         public int id { get; set; }
         public string sub_question_no { get; set; }
@@ -18,6 +20,23 @@ namespace MireLio.Model.Exam
         public int course_session_id { get; set; }
         public string answer { get; set; }
         public string answer_meta { get; set; }
+
+        string _providedAnswer;
+        /// <summary>
+        /// The learner's written answer; each change is announced so the window can save a draft.
+        /// </summary>
+        public string providedAnswer { get { return _providedAnswer; } set { SetProperty(ref _providedAnswer, value); } }
+        [JsonIgnore]
+        public bool isAttempted { get { return !string.IsNullOrWhiteSpace(providedAnswer); } }
+        /// <summary>
+        /// 0 to 100 from the evaluator; null until graded.
+        /// </summary>
+        public double? score_percent { get; set; }
+        public string comment { get; set; }
+        [JsonIgnore]
+        public bool isGraded { get { return score_percent.HasValue; } }
+        [JsonIgnore]
+        public string instructionAndPassageHtml { get; set; }
 
         public override string ToString()
         {

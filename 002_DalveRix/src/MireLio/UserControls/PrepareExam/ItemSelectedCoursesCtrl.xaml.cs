@@ -6,9 +6,7 @@
  * writes it into the same exam object. Without activation, any session other than the first is
  * reverted to the first.
  */
-using DalveRix.Dialog;
 using DalveRix.Views.Dialogs;
-using MireLio.Controller;
 using MireLio.Model;
 using MireLio.Model.Exam;
 using MireLio.Util;
@@ -85,6 +83,29 @@ namespace MireLio.UserControls.PrepareExam
             // Fires ComboSelectYear_SelectionChanged, which sets exam.courseYear and refills the
             // question-count options for that session.
             comboSelectYear.SelectedItem = this.courseYearsList.First();
+            btnTopic.Visibility = topicList != null && topicList.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void btnTopic_Click(object sender, RoutedEventArgs e)
+        {
+            TopicSelectDialog topicSelectDialog = new TopicSelectDialog(course, topicList);
+            // A cancelled dialog leaves the previous topic selection unchanged.
+            if (!topicSelectDialog.ShowDialog().GetValueOrDefault())
+            {
+                return;
+            }
+            selectedTopics = topicSelectDialog.topicList.Where(topic => topic.selected).Select(topic => topic.id).ToArray();
+            var numOfSelectedTopics = topicSelectDialog.getNumOfSelectedTopics();
+            // -1 means all topics, so no topic filter is applied.
+            if (numOfSelectedTopics == -1)
+            {
+                selectedTopics = null;
+                tbTopic.Text = "All Topics Selected";
+            }
+            else
+            {
+                tbTopic.Text = numOfSelectedTopics + " Topics Selected";
+            }
         }
 
         private void CloseBtn_Click(object sender, RoutedEventArgs e)

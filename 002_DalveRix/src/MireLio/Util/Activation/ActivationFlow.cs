@@ -65,7 +65,7 @@ namespace MireLio.Util.Activation
             try
             {
                 using (var content = new StringContent(payload.ToString(Newtonsoft.Json.Formatting.None), Encoding.UTF8, "application/json"))
-                using (var request = new HttpRequestMessage(HttpMethod.Post, "https://portal.example/api/offline-app/activate"))
+                using (var request = new HttpRequestMessage(HttpMethod.Post, MireLio.Util.KStrings.onServer("https://portal.example/api/offline-app/activate")))
                 {
                     request.Content = content;
                     request.Headers.Accept.ParseAdd("application/json");

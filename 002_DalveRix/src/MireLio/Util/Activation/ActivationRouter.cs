@@ -15,7 +15,7 @@ namespace MireLio.Util.Activation
         public static bool? show(Window owner = null)
         {
             Window dialog = KStrings.IS_RALTATRA
-                ? (Window)new DalveRix.Views.Dialogs.GuidedActivationDialog()
+                ? (Window)new GuidedActivationDialog()
                 : new ActivationDialog();
 
             var contextOwner = owner ?? System.Windows.Application.Current?.MainWindow;

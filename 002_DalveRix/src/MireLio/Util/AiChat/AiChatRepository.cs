@@ -25,7 +25,7 @@ namespace MireLio.Util.AiChat
     public class AiChatRepository
     {
         private static readonly TimeSpan timeout = TimeSpan.FromSeconds(60);
-        private static string conversationsUrl => "https://portal.example/api/ai-tutor/v1/conversations";
+        private static string conversationsUrl => MireLio.Util.KStrings.onServer("https://portal.example/api/ai-tutor/v1/conversations");
 
         /// <summary>
         /// Returns the registered user ID and the trimmed device key. A blank key fails as Server,

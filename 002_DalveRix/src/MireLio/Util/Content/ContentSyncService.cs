@@ -46,7 +46,7 @@ namespace MireLio.Util.Content
             // NetworkClient.get receives the isLoading callback, so callers can follow the
             // request.
             var freshPackages = await NetworkClient.get<List<Package>>(
-                "https://content.example/api/contents/packages", isLoading);
+                MireLio.Util.KStrings.onServer("https://content.example/api/contents/packages"), isLoading);
             if (freshPackages == null || freshPackages.Count == 0)
             {
                 return PackageService.getInstance().all();

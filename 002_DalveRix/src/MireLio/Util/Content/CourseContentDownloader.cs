@@ -15,7 +15,6 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using MireLio.Model.Content;
-using MireLio.Model.Configuration;
 using Ionic.Zip;
 using Newtonsoft.Json.Linq;
 

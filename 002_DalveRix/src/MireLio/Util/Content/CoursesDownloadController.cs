@@ -10,7 +10,6 @@
 using DalveRix;
 using DalveRix.Views.Dialogs;
 using MireLio.Model.Content;
-using MireLio.Util.DB;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -291,7 +290,7 @@ namespace MireLio.Util.Content
                 // Verify the archive, then install it into the content folder.
                 await Task.Run(() =>
                 {
-                    // The archive must carry this single course id with a checksum. A rejection is
+                    // The archive must carry this single course id with its course data. A rejection is
                     // logged with the problem text and thrown as a ContentImportException, which
                     // reaches the catch below.
                     bool intendedArchiveIsValid = CourseContentDownloader.inspectContentArchive(
@@ -300,7 +299,7 @@ namespace MireLio.Util.Content
                         new[] { courseStatus.id },
                         out _,
                         out string archiveProblem,
-                        requireChecksum: true);
+                        requireCourseData: true);
 
                     if (!intendedArchiveIsValid)
                     {
@@ -329,7 +328,7 @@ namespace MireLio.Util.Content
                                 staging,
                                 files,
                                 new Dictionary<int, string> { { courseStatus.id, courseStatus.course_code } },
-                                requireChecksum: true));
+                                requireAllExpected: true));
                     }
                     finally
                     {

@@ -25,8 +25,8 @@ namespace MireLio.Util.Guided
 {
     public static class GuidedService
     {
-        public static string URL_GUIDED_AUTH { get { return "https://mirelio.example/api/guided/auth"; } }
-        public static string URL_GUIDED_PINS_REFRESH { get { return "https://mirelio.example/api/guided/pins/refresh"; } }
+        public static string URL_GUIDED_AUTH { get { return MireLio.Util.KStrings.onServer("https://mirelio.example/api/guided/auth"); } }
+        public static string URL_GUIDED_PINS_REFRESH { get { return MireLio.Util.KStrings.onServer("https://mirelio.example/api/guided/pins/refresh"); } }
 
         /// <summary>
         /// Carries the HTTP status together with the parsed reply; body is null when the reply text
@@ -193,7 +193,7 @@ namespace MireLio.Util.Guided
                     // Unlike the sign-in call, every failure here, timeout included, gets the
                     // connection message. The device key sent as product_key is the same one
                     // stored as registeredKey after success.
-                    registerResponse = await postJson("https://mirelio.example/api/offline-app/register", registrationBody, TimeSpan.FromSeconds(35));
+                    registerResponse = await postJson(MireLio.Util.KStrings.onServer("https://mirelio.example/api/offline-app/register"), registrationBody, TimeSpan.FromSeconds(35));
                 }
                 catch (Exception)
                 {

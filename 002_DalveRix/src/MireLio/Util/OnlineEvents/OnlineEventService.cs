@@ -43,7 +43,7 @@ namespace MireLio.Util.OnlineEvents
             // Identity goes into the query string here and, when there is a body, into the JSON
             // body as well; the separator check keeps a path that already has a query string
             // valid.
-            var url = $"https://service.example/api/{path}";
+            var url = MireLio.Util.KStrings.onServer($"https://service.example/api/{path}");
             if (requiresIdentity)
                 url += (url.Contains("?") ? "&" : "?") + $"app_user_id={appUserId}";
 

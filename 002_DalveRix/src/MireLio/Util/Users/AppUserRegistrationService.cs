@@ -80,7 +80,7 @@ namespace MireLio.Util.Users
             };
 
             GenericResponse<RegisterAppUserData> response = await NetworkClient.post<GenericResponse<RegisterAppUserData>>(
-                "https://study-portal.example/api/offline-app/register",
+                MireLio.Util.KStrings.onServer("https://study-portal.example/api/offline-app/register"),
                 body,
                 null
             );

@@ -112,6 +112,11 @@ namespace MireLio.Views.Dialogs {
             }
         }
 
+        public void activateApp(string activationCode) {
+            tboxCodeOrPin.Text = activationCode;
+            btnActivate_Click(this, null);
+        }
+
         private void setActivateLoading(bool isLoading) {
             btnActivate.IsEnabled = !isLoading;
             tboxCodeOrPin.IsEnabled = !isLoading;

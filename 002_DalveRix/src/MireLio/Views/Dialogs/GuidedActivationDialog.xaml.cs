@@ -6,6 +6,7 @@
  * list. Any success posts PRODUCT_ACTIVATED, shows a toast and sets DialogResult to true. The PIN
  * list is loaded by the active profile's email, and the refreshing flag guards its refresh.
  */
+using DalveRix.Views.Dialogs;
 using MireLio.Model;
 using MireLio.Util;
 using MireLio.Util.Content;

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using DalveRix.Views.Dialogs;
 using DalveRix.UserControls.Shared;
-using MireLio.Model.Examcontent;
 using MireLio.Util;
 using MireLio.Util.OnlineEvents;
 using MireLio.Util.Users;

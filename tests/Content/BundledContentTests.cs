@@ -1,0 +1,37 @@
+using MireLio.Model;
+using MireLio.Model.Content;
+using MireLio.Model.Exam;
+using MireLio.Util;
+using MireLio.Util.Content;
+using Newtonsoft.Json;
+using Xunit;
+
+// Reads the content the program ships (002_DalveRix/Assets).
+public class BundledContentTests
+{
+    static string repo([System.Runtime.CompilerServices.CallerFilePath] string file = "") =>
+        Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
+
+    static T read<T>(string relative) =>
+        JsonConvert.DeserializeObject<T>(MCrypt.getInstance().Decrypt(File.ReadAllText(Path.Combine(repo(), "002_DalveRix", "Assets", relative))));
+
+    [Fact]
+    public void BundledPackageCoursesHaveQuestionsWithAnswersAndTopics()
+    {
+        var package = Assert.Single(read<List<Package>>("json/all_packages.json"));
+        Assert.Equal("U", package.identifier);
+        var courses = ContentSyncService.getInstance().getAllCourses(package);
+        Assert.Equal(2, courses.Count);
+        foreach (var course in courses)
+        {
+            var topicIds = read<List<Topic>>($"Content/main/questions/course_{course.id}_topics.json").Select(t => t.id).ToList();
+            foreach (var session in read<List<CourseYear>>($"Content/main/questions/course_{course.id}_sessions.json"))
+            {
+                var questions = read<List<Question>>($"Content/main/questions/course_session_{session.id}_questions.json");
+                Assert.Equal(session.questions_count, questions.Count);
+                Assert.All(questions, q => Assert.Contains(q.answer, new[] { "A", "B", "C", "D" }));
+                Assert.All(questions, q => Assert.Contains(q.topicId, topicIds));
+            }
+        }
+    }
+}
