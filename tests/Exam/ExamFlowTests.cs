@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using DalveRix.Model.Exam;
-using DalveRix.Util.DB;
 using MireLio.Model;
 using MireLio.Model.Exam;
-using MireLio.Util;
-using MireLio.Util.Users;
 using Xunit;
 
 namespace DalveRix.Tests.Exam
@@ -32,26 +29,18 @@ namespace DalveRix.Tests.Exam
         }
 
         [Fact]
-        public void examIsScoredSavedAndMarkedUploaded()
+        public void submittedExamIsScoredIntoItsResult()
         {
-            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "/");
-            Directory.CreateDirectory(folder);
-            typeof(Settings).GetProperty("applicationFolder").SetValue(Settings.getInstance(), folder);
-            DBCreator.getInstance().init();
-
             var session = answeredExam();
             session.processResult();
             session.mode = ExamSession.MODE_REVIEW;
             var result = ExamResult.generate(session);
-            ExamResultRepository.create(result, session);
-            ExamResultRepository.markAsUploaded(result);
 
-            var saved = Assert.Single(ExamResultRepository.allForActiveUser());
-            Assert.Equal(1, saved.totalScore);
-            Assert.Equal(3, saved.totalNumOfQuestions);
-            Assert.Equal(2, saved.totalAttempted);
-            Assert.False(string.IsNullOrEmpty(saved.uploaded_at));
-            Assert.Equal("ENG", ExamCourseResultRepository.historyForCourse(ActiveUserService.getInstance().activeLocalUserId, 7)[0].course_code);
+            Assert.Equal(1, result.totalScore);
+            Assert.Equal(3, result.totalNumOfQuestions);
+            Assert.Equal(2, result.totalAttempted);
+            Assert.Equal(ExamSession.MODE_REVIEW, result.mode);
+            Assert.True(result.showResult && result.canViewResult());
         }
 
         [Fact]

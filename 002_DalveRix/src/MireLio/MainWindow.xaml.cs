@@ -939,7 +939,7 @@ namespace MireLio
         {
             // Opens the link in the system's default handler; Handled stops the hyperlink from
             // attempting its own navigation.
-            System.Diagnostics.Process.Start(e.Uri.AbsoluteUri);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 
@@ -1064,7 +1064,7 @@ namespace MireLio
         private void YoutubeCard_MouseLeftButtonUp(object sender, RoutedEventArgs e)
         {
             // Opens the configured video page address in the system's default handler.
-            System.Diagnostics.Process.Start(KStrings.YOUTUBE_PAGE);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(KStrings.YOUTUBE_PAGE) { UseShellExecute = true });
         }
 
         

@@ -24,6 +24,7 @@ namespace MireLio.Model
         public int dailyMinutes { get; set; } = 30;
         public string practiceStyle { get; set; } = StudyPlanSettings.STYLE_MIXED;
         public List<int> weakSubjectIds { get; set; } = new List<int>();
+        [Newtonsoft.Json.JsonProperty(ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace)]
         public List<int> studyDays { get; set; } = new List<int> { 1, 2, 3, 4, 5 };
     }
 

@@ -176,7 +176,7 @@ namespace MireLio.Util {
                 return;
             }
             try {
-                System.Diagnostics.Process.Start(target);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(target) { UseShellExecute = true });
             } catch (Exception) {
                 MessageBox.Show("Windows could not open " + label + ".", label);
             }

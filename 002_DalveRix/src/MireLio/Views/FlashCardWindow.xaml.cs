@@ -340,7 +340,7 @@ namespace MireLio.Views {
                 || (videoUri.Scheme != Uri.UriSchemeHttp && videoUri.Scheme != Uri.UriSchemeHttps)) {
                 return;
             }
-            System.Diagnostics.Process.Start(videoUri.AbsoluteUri);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(videoUri.AbsoluteUri) { UseShellExecute = true });
         }
 
         #endregion

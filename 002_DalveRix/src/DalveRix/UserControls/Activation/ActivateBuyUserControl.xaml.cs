@@ -94,7 +94,7 @@ namespace DalveRix.UserControls.Activation
         {
             // Hands the link to the shell to open in the default browser; marking the event
             // handled keeps WPF from navigating by itself.
-            Process.Start(e.Uri.AbsoluteUri);
+            Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 
@@ -143,7 +143,7 @@ namespace DalveRix.UserControls.Activation
                 activationDialog.showStatus("Operation failed, please contact admin on this number (" + KStrings.CUSTOMER_CARE_NUMBER + ")");
                 return;
             }
-            Process.Start(checkoutUri.AbsoluteUri);
+            Process.Start(new System.Diagnostics.ProcessStartInfo(checkoutUri.AbsoluteUri) { UseShellExecute = true });
 
             // Without a reference there is nothing to verify, so the flow ends once the browser
             // opens; otherwise ShowDialog blocks here until verification closes.

@@ -35,7 +35,7 @@ namespace DalveRix.UserControls.Home
 
             builder.Query = queryParams.ToString();
 
-            Process.Start(builder.ToString());
+            Process.Start(new System.Diagnostics.ProcessStartInfo(builder.ToString()) { UseShellExecute = true });
         }
     }
 }

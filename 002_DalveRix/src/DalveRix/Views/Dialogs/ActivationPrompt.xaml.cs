@@ -57,7 +57,7 @@ namespace DalveRix.Views.Dialogs
             // back into a string.
             uriBuilder.Query = query.ToString();
 
-            System.Diagnostics.Process.Start(uriBuilder.ToString());
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(uriBuilder.ToString()) { UseShellExecute = true });
             // Marks the navigation as done here, so the hyperlink itself does not navigate as
             // well.
             e.Handled = true;

@@ -120,7 +120,7 @@ namespace DalveRix.Views.Pages
             {
                 // On .NET Framework, Process.Start with a URL string opens it with the shell's
                 // default handler.
-                System.Diagnostics.Process.Start(result.question.video_link);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(result.question.video_link) { UseShellExecute = true });
             }
         }
 

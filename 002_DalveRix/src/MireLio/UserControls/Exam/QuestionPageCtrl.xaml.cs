@@ -644,7 +644,7 @@ namespace MireLio.UserControls.Exam
             {
                 // On .NET Framework, starting a process with a URL hands it to the shell, which
                 // opens it in the default browser.
-                Process.Start(videoUri.AbsoluteUri);
+                Process.Start(new System.Diagnostics.ProcessStartInfo(videoUri.AbsoluteUri) { UseShellExecute = true });
             }
             catch (Exception)
             {

@@ -1,0 +1,132 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using DalveRix.Model.http;
+using MireLio.Model;
+using MireLio.Model.Forum;
+using MireLio.Util;
+using MireLio.Util.AiChat;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// The program's URLs come from KStrings, whose type initializer builds WPF brushes and so cannot run
+// on Linux; these tests send the client's own requests (NetworkClient, its field shapes and response
+// types) to the stand-in server started in this process on a free port.
+public class OnlineTests
+{
+    static readonly Lazy<(string url, string dataFile)> server = new(() =>
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var data = Path.Combine(dir, "data.json");
+        File.WriteAllText(data, "{\"theory_answers\":{\"7\":\"Plants use sunlight, chlorophyll and carbon dioxide\"}}");
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var main = typeof(StandInServer.Api).Assembly.EntryPoint;
+        new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString(), dir, data } })) { IsBackground = true }.Start();
+        for (int i = 0; i < 200; i++)
+        {
+            try { using var c = new TcpClient("localhost", port); break; } catch (SocketException) { Thread.Sleep(100); }
+        }
+        return ($"http://localhost:{port}/", data);
+    });
+    static string url(string path) => server.Value.url + path;
+    static List<KeyValuePair<string, string>> form(params string[] kv) =>
+        Enumerable.Range(0, kv.Length / 2).Select(i => new KeyValuePair<string, string>(kv[2 * i], kv[2 * i + 1])).ToList();
+
+    static async Task<int> register(string username, string key)
+    {
+        var r = await NetworkClient.post<GenericResponse<JObject>>(url("api/offline-app/register"), form("username", username, "name", username, "product_key", key));
+        Assert.True(r.isSuccessful, r.message);
+        return (int)r.data["id"];
+    }
+
+    [Fact]
+    public async Task feedbackIsKeptAndEmptyFeedbackRefused()
+    {
+        var kept = await NetworkClient.post<BaseResponse>(url("api/feedback/store"), form("category", "Bug", "vendor", "x", "complaint", "Timer froze", "phone", "", "email", ""));
+        var refused = await NetworkClient.post<BaseResponse>(url("api/feedback/store"), form("category", "Bug", "vendor", "x", "complaint", " ", "phone", "", "email", ""));
+        Assert.True(kept.isSuccessful);
+        Assert.False(refused.isSuccessful);
+        Assert.Contains("Timer froze", File.ReadAllText(server.Value.dataFile));
+    }
+
+    [Fact]
+    public async Task activationIsRefusedAndPaymentStaysUnpaid()
+    {
+        var body = new JObject { ["pin"] = "A12345678901", ["product_key"] = "K1", ["activation_type"] = "pin", ["device_type"] = "mobile" };
+        var reply = await NetworkClient.client.PostAsync(url("api/offline-app/activate"), new StringContent(body.ToString(), Encoding.UTF8, "application/json"));
+        var json = JObject.Parse(await reply.Content.ReadAsStringAsync());
+        Assert.False(reply.IsSuccessStatusCode);
+        Assert.Null(json["activation_code"]);
+
+        var started = await NetworkClient.post<BaseResponse>(url("api/offline-app/init-license-payment"), form("product_key", "K1", "use_platform_checkout", "true"));
+        Assert.True(started.isSuccessful);
+        var check = await NetworkClient.post<BaseResponse>(url("api/offline-app/verify-payment-reference"), form("reference", started.reference));
+        Assert.False(check.isSuccessful);
+    }
+
+    [Fact]
+    public async Task forumThreadAndReplyComeBack()
+    {
+        int me = await register("ada", "K-forum");
+        var made = await NetworkClient.post<GenericResponse<ForumThread>>(url("forum/api/threads/store"),
+            form("partner", "p", "app_version", "2027", "userable_id", me.ToString(), "userable_type", "app-user", "title", "Vectors", "content", "How do I add them?", "exam_content_id", "1"));
+        Assert.True(made.isSuccessful, made.message);
+        await NetworkClient.post<GenericResponse<Post>>(url($"forum/api/threads/{made.data.id}/posts"),
+            form("partner", "p", "app_version", "2027", "content", "Head to tail.", "userable_id", me.ToString(), "userable_type", "app-user"));
+
+        var threads = await NetworkClient.get<GenericResponse<PaginatedData<ForumThread>>>(url("forum/api/threads"));
+        var posts = await NetworkClient.get<GenericResponse<PaginatedData<Post>>>(url($"forum/api/threads/{made.data.id}/posts"));
+        var thread = threads.data.data.Single(t => t.id == made.data.id);
+        Assert.Equal(("Vectors", "ada", 1), (thread.title, thread.userable.username, thread.posts_count));
+        Assert.Equal("Head to tail.", posts.data.data.Single().content);
+    }
+
+    [Fact]
+    public async Task studyCoachAnswersFromTheSentContext()
+    {
+        int me = await register("bo", "K-coach");
+        async Task<JObject> send(HttpMethod method, string path, object body)
+        {
+            var m = new HttpRequestMessage(method, url("api/ai-tutor/v1/conversations" + path));
+            m.Headers.Add("X-App-User-ID", me.ToString());
+            m.Headers.Add("X-App-User-Key", "K-coach");
+            m.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            var r = await NetworkClient.client.SendAsync(m);
+            Assert.True(r.IsSuccessStatusCode);
+            return JObject.Parse(await r.Content.ReadAsStringAsync());
+        }
+        var conversation = AiConversation.fromJson(await send(HttpMethod.Post, "", new { }));
+        var context = new StudyCoachContext
+        {
+            overallAttempts = 40, overallAccuracyPercent = 55,
+            subjectPerformance = { new CoursePerformance { courseCode = "PHY", numOfAttempts = 20, numOfCorrectAttempts = 8 } },
+            weakTopics = { new WeakTopicInfo { courseCode = "PHY", topic = new TopicPerformance { topicTitle = "Optics", numOfAttempts = 10, numOfCorrectAttempts = 3 } } }
+        };
+        var turn = await send(HttpMethod.Post, "/" + conversation.id + "/messages",
+            new Dictionary<string, object> { ["message"] = "What next?", ["context"] = AiChatRepository.buildLearningContext(context) });
+        var reply = ((JArray)turn["messages"]).OfType<JObject>().Select(AiMessage.fromJson).Single(m => !m.isUser);
+        Assert.Contains("PHY at 40%", reply.content);
+        Assert.Contains("Optics (PHY, 30%)", reply.content);
+        var stored = AiConversation.fromJson(await send(HttpMethod.Get, "/" + conversation.id, null));
+        Assert.Equal(2, stored.messages.Count);
+    }
+
+    [Fact]
+    public async Task theoryAnswerIsScoredAgainstTheGuide()
+    {
+        var reply = await NetworkClient.postJson<JObject>(url("api/theory-questions/evaluate"),
+            new { theory_questions = new[] { new { id = 7, attempt = "Sunlight and chlorophyll." } } });
+        var check = EvaluateTheoryQuestionsService.validateResponses((bool?)reply["success"], (string)reply["message"],
+            reply["data"].ToObject<List<TheoryScoreResponse>>(), new[] { 7 }, out var scores);
+        Assert.True(check.isSuccessful, check.message);
+        Assert.Equal(40, scores[7].score); // 2 of the guide's 5 key words
+
+        var unknown = await NetworkClient.postJson<JObject>(url("api/theory-questions/evaluate"), new { theory_questions = new[] { new { id = 8, attempt = "x" } } });
+        Assert.False(EvaluateTheoryQuestionsService.validateResponses((bool?)unknown["success"], (string)unknown["message"], null, new[] { 8 }, out _).isSuccessful);
+    }
+}
