@@ -20,7 +20,9 @@ public class OnlineTests
     {
         var dir = Directory.CreateTempSubdirectory().FullName;
         var data = Path.Combine(dir, "data.json");
-        File.WriteAllText(data, "{\"theory_answers\":{\"7\":\"Plants use sunlight, chlorophyll and carbon dioxide\"}}");
+        File.WriteAllText(data, "{\"theory_answers\":{\"7\":\"Plants use sunlight, chlorophyll and carbon dioxide\"}," +
+            "\"announcements\":[{\"id\":1,\"message\":\"Seen\"},{\"id\":2,\"message\":\"Mock on Friday\"},{\"id\":3,\"message\":\"New content\"}]," +
+            "\"challenge_events\":[{\"id\":5,\"code\":\"WEEK5\",\"title\":\"Weekly challenge\",\"duration\":30}]}");
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -128,5 +130,65 @@ public class OnlineTests
 
         var unknown = await NetworkClient.postJson<JObject>(url("api/theory-questions/evaluate"), new { theory_questions = new[] { new { id = 8, attempt = "x" } } });
         Assert.False(EvaluateTheoryQuestionsService.validateResponses((bool?)unknown["success"], (string)unknown["message"], null, new[] { 8 }, out _).isSuccessful);
+    }
+
+    [Fact]
+    public async Task announcementsAfterTheLastIdComeNewestFirst()
+    {
+        var r = await NetworkClient.post<BaseResponse>(url("api/announcements/1"), form());
+        Assert.True(r.isSuccessful, r.message);
+        Assert.Equal(new[] { 3, 2 }, r.announcements.Select(a => a.id));
+    }
+
+    [Fact]
+    public async Task uploadedChallengeResultsAreRankedOnTheLeaderboard()
+    {
+        foreach (var (name, score) in new[] { ("cy", "40"), ("di", "75.5") })
+        {
+            var up = await NetworkClient.post<BaseResponse>(url("api/offline-app/upload-exam-result"), form("exam_content_id", "1", "username", name, "reg_no", "",
+                "reference", "", "event_code", "WEEK5", "mode", "exam", "exam_type", "challenge", "duration", "1800", "total_score", "0",
+                "total_num_of_questions", "40", "total_attempted", "40", "total_visited", "40", "exam_score", "0", "score_percent", score));
+            Assert.True(up.isSuccessful, up.message);
+        }
+        var board = await NetworkClient.get<GenericResponse<PaginatedData<ChallengeLeaderboardEntry>>>(url("api/offline-app/challenge/leader-board/5?page=1&perPage=100"));
+        ChallengeEventService.assignLeaderboardRanks(board.data);
+        Assert.Equal(new[] { (1, "di", 75.5), (2, "cy", 40.0) }, board.data.data.Select(e => (e.rank, e.displayName, e.scorePercent)));
+    }
+
+    [Fact]
+    public async Task organiserEventIsFoundByCodeAndLaunches()
+    {
+        int me = await register("ed", "K-org");
+        var payload = new JObject { ["request_key"] = "rk1", ["title"] = "Physics mock", ["duration"] = 45, ["num_of_subjects"] = 1, ["exam_content_id"] = 1,
+            ["show_result"] = true, ["courses"] = new JArray(new JObject { ["course_session_id"] = 9, ["num_of_questions"] = 20, ["topics"] = new JArray() }), ["app_user_id"] = me };
+        var created = await NetworkClient.client.PostAsync(url($"api/organizer/events?app_user_id={me}"), new StringContent(payload.ToString(), Encoding.UTF8, "application/json"));
+        var made = JObject.Parse(await created.Content.ReadAsStringAsync());
+        Assert.True((bool)made["success"], (string)made["message"]);
+        string code = (string)made["data"]["code"];
+
+        var shown = await NetworkClient.post<GenericResponse<Event>>(url("api/events/show"), form("event_code", code));
+        Assert.Equal(("Physics mock", 45, "9"), (shown.data.title, shown.data.duration, shown.data.event_courses.Single().course_session_id));
+        var launch = await NetworkClient.get<GenericResponse<ExamLaunchConfiguration>>(url($"api/exams/{code}/launch"));
+        Assert.Equal((45, "event-mock", 9, 20), (launch.data.duration_minutes, launch.data.exam_type, launch.data.courses.Single().course_session_id, launch.data.courses.Single().number_of_questions));
+    }
+
+    [Fact]
+    public async Task eventCommentsArePostedAndListedOldestFirst()
+    {
+        int me = await register("fay", "K-comments");
+        async Task<EventComment> post(string text, int? quoted)
+        {
+            var body = new Dictionary<string, object> { { "app_user_id", me }, { "content", text } };
+            if (quoted.HasValue) body["quoted_comment_id"] = quoted.Value;
+            var data = EventCommentService.ensureSuccess(await NetworkClient.postJson<JObject>(url("api/offline-app/events/5/comments"), body), "x")["data"] as JObject;
+            return EventComment.fromJson(data);
+        }
+        var first = await post("Is it timed?", null);
+        await post("Yes, 30 minutes.", first.id);
+        await Assert.ThrowsAsync<EventCommentService.EventCommentException>(() => post(" ", null));
+
+        var page = EventCommentService.parsePage(EventCommentService.ensureSuccess(await NetworkClient.get<JObject>(url("api/offline-app/events/5/comments?page=1&perPage=100")), "x"), 1);
+        Assert.Equal(new[] { "Is it timed?", "Yes, 30 minutes." }, page.comments.Select(c => c.content));
+        Assert.Equal(("fay", first.id), (page.comments[1].authorName, page.comments[1].quotedCommentId));
     }
 }

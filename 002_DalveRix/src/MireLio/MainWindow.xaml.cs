@@ -651,7 +651,7 @@ namespace MireLio
         /// Bundled logo path for a package identifier, used when the package has no remote
         /// <c>logo</c>.
         /// </summary>
-        private static string bundledLogoPathFor(string identifier)
+        internal static string bundledLogoPathFor(string identifier)
         {
             // Single-letter identifiers map to bundled files. "W" and "B" share one image, and any
             // other value, including null, falls through to the blank logo.

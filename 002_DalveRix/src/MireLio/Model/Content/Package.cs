@@ -18,6 +18,6 @@ namespace MireLio.Model.Content
 
         public bool hasNetworkLogo => !string.IsNullOrEmpty(logo) && logo.StartsWith("http");
 
-        public string bundledLogoPath => "Assets/images/exam_body/" + (identifier == "U" ? "jamb.png" : identifier == "W" || identifier == "B" ? "waec.png" : identifier == "N" ? "ncee.png" : identifier == "P" ? "post_utme.jpg" : "blank_logo.png");
+        public string bundledLogoPath => MireLio.MainWindow.bundledLogoPathFor(identifier);
     }
 }
