@@ -5,8 +5,10 @@ using System.Text;
 using DalveRix.Model.http;
 using MireLio.Model;
 using MireLio.Model.Forum;
+using MireLio.Model.GC;
 using MireLio.Util;
 using MireLio.Util.AiChat;
+using MireLio.Util.Content;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -22,7 +24,11 @@ public class OnlineTests
         var data = Path.Combine(dir, "data.json");
         File.WriteAllText(data, "{\"theory_answers\":{\"7\":\"Plants use sunlight, chlorophyll and carbon dioxide\"}," +
             "\"announcements\":[{\"id\":1,\"message\":\"Seen\"},{\"id\":2,\"message\":\"Mock on Friday\"},{\"id\":3,\"message\":\"New content\"}]," +
-            "\"challenge_events\":[{\"id\":5,\"code\":\"WEEK5\",\"title\":\"Weekly challenge\",\"duration\":30}]}");
+            "\"challenge_events\":[{\"id\":5,\"code\":\"WEEK5\",\"title\":\"Weekly challenge\",\"duration\":30}]," +
+            "\"centers\":[{\"id\":1,\"name\":\"Ikeja Hall\",\"state\":\"Lagos\"},{\"id\":2,\"name\":\"Wuse Centre\",\"state\":\"Abuja\"}]," +
+            "\"gc_departments\":[{\"id\":4,\"name\":\"Nursing\",\"description\":\"Care of patients\"}]," +
+            "\"guided_users\":[{\"user_id\":\"g1\",\"email\":\"gus@example.com\",\"password\":\"right\"}]}");
+        File.WriteAllBytes(Path.Combine(dir, "course_4.zip"), Encoding.ASCII.GetBytes("PK-course-4"));
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -190,5 +196,59 @@ public class OnlineTests
         var page = EventCommentService.parsePage(EventCommentService.ensureSuccess(await NetworkClient.get<JObject>(url("api/offline-app/events/5/comments?page=1&perPage=100")), "x"), 1);
         Assert.Equal(new[] { "Is it timed?", "Yes, 30 minutes." }, page.comments.Select(c => c.content));
         Assert.Equal(("fay", first.id), (page.comments[1].authorName, page.comments[1].quotedCommentId));
+    }
+    [Fact]
+    public async Task aFailedReplyComesBackAsAFailureObject()
+    {
+        var missing = await NetworkClient.get<OkResponse<Department>>(url("api/courses/99")); // 404, empty body
+        Assert.False(missing.isSuccessful);
+        Assert.StartsWith("Error: ", missing.message);
+        var noThread = await NetworkClient.get<GenericResponse<PaginatedData<Post>>>(url("forum/api/threads/999/posts")); // 404 with a message
+        Assert.Equal((false, "Thread not found."), (noThread.isSuccessful, noThread.message));
+    }
+
+    [Fact]
+    public async Task questionErrorReportIsKept()
+    {
+        var r = await NetworkClient.post<BaseResponse>(url("api/report-error"), form("vendor", "", "course_name", "PHY", "session", "2019", "course_session_id", "0",
+            "question_no", "12", "comment", "Option C is missing", "phone", "", "email", "", "question_id", "345"));
+        Assert.True(r.isSuccessful, r.message);
+        Assert.Contains("Option C is missing", File.ReadAllText(server.Value.dataFile));
+    }
+
+    [Fact]
+    public async Task tutorialCentresAreFilteredByState()
+    {
+        var r = await NetworkClient.post<GenericResponse<PaginatedData<Center>>>(url("api/centers/index"), form("state", "lagos", "lga", "", "type", "", "partner", "p", "app_version", "2027"));
+        Assert.True(r.isSuccessful, r.message);
+        Assert.Equal(new[] { "Ikeja Hall" }, r.data.data.Select(c => c.name));
+    }
+
+    [Fact]
+    public async Task careerGuidanceDepartmentIsShown()
+    {
+        var shown = await NetworkClient.get<OkResponse<Department>>(url("brochure/api/departments/4/show"));
+        Assert.True(shown.isSuccessful, shown.message);
+        Assert.Equal(("Nursing", "Care of patients"), (shown.data.name, shown.data.description));
+        Assert.False((await NetworkClient.get<OkResponse<Department>>(url("brochure/api/departments/77/show"))).isSuccessful);
+    }
+
+    [Fact]
+    public async Task guidedSignInWithAWrongPasswordIsRefused()
+    {
+        var m = new HttpRequestMessage(HttpMethod.Post, url("api/guided/auth"));
+        m.Content = new StringContent(new JObject { ["email"] = "gus@example.com", ["password"] = "wrong" }.ToString(Formatting.None), Encoding.UTF8, "application/json");
+        var reply = await NetworkClient.client.SendAsync(m);
+        Assert.Equal(HttpStatusCode.Unauthorized, reply.StatusCode);
+        Assert.Equal("That email or password was not recognized.", (string)JObject.Parse(await reply.Content.ReadAsStringAsync())["message"]);
+    }
+
+    [Fact]
+    public async Task courseArchiveIsDownloadedFromTheContentFolder()
+    {
+        var target = Path.Combine(Directory.CreateTempSubdirectory().FullName, "course_4.zip");
+        Assert.True(await CourseContentDownloader.download(url("api/contents/courses/4/download"), target));
+        Assert.Equal("PK-course-4", File.ReadAllText(target));
+        Assert.False(await CourseContentDownloader.download(url("api/contents/courses/404/download"), target + "x"));
     }
 }
