@@ -211,19 +211,9 @@ namespace DalveRix.Views.Pages
             AppNavigationService.getInstance()?.navigateTo(new ExamPage(options), true);
         }
 
-        /// <summary>
-        /// Maps known content names to fixed ids; any other name, including null, maps to 1.
-        /// </summary>
         private int getExamContentId(string content)
         {
-            switch (content)
-            {
-                case "WAEC": return 3;
-                case "BECE": return 4;
-                case "NCEE": return 2;
-                case "JAMB Literature": return 5;
-                default: return 1;
-            }
+            return ExamSession.examContentIdFor(content);
         }
 
         /// <summary>

@@ -61,13 +61,21 @@ namespace MireLio.Model.Exam
         {
             this.activeContent = activeContent;
             this.IsTutorExam = isTutorExam;
+            examContentId = examContentIdFor(activeContent);
+        }
+
+        /// <summary>
+        /// Maps known content names to fixed ids; any other name, including null, maps to 1.
+        /// </summary>
+        public static int examContentIdFor(string activeContent)
+        {
             switch (activeContent)
             {
-                case CONTENT_MODE_WAEC: examContentId = 3; break;
-                case CONTENT_MODE_BECE: examContentId = 4; break;
-                case CONTENT_MODE_NCEE: examContentId = 2; break;
-                case CONTENT_MODE_JAMB_LITERATURE: examContentId = 5; break;
-                default: examContentId = 1; break;
+                case CONTENT_MODE_WAEC: return 3;
+                case CONTENT_MODE_BECE: return 4;
+                case CONTENT_MODE_NCEE: return 2;
+                case CONTENT_MODE_JAMB_LITERATURE: return 5;
+                default: return 1;
             }
         }
 
@@ -170,12 +178,17 @@ namespace MireLio.Model.Exam
         /// </summary>
         public bool shouldRevealExplanationForQuestion(Question question)
         {
-            return showExplanation || isReview || (isPractice && question.isAttempted);
+            return showExplanation || isRevealedByProgress(question);
         }
 
         public bool shouldHighlightOptionsForQuestion(Question question)
         {
-            return showMarkings() || isReview || (isPractice && question.isAttempted);
+            return showMarkings() || isRevealedByProgress(question);
+        }
+
+        private bool isRevealedByProgress(Question question)
+        {
+            return isReview || (isPractice && question.isAttempted);
         }
 
         /// <summary>

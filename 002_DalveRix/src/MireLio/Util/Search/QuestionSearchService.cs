@@ -171,20 +171,7 @@ namespace MireLio.Util.Search
 
         private static int getExamContentId(string content)
         {
-            // Any name not listed, including null, gets 1.
-            switch (content)
-            {
-                case "NCEE":
-                    return 2;
-                case "WAEC":
-                    return 3;
-                case "BECE":
-                    return 4;
-                case "JAMB Literature":
-                    return 5;
-                default:
-                    return 1;
-            }
+            return ExamSession.examContentIdFor(content);
         }
     }
 }
