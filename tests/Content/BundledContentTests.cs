@@ -20,6 +20,7 @@ public class BundledContentTests
     {
         var package = Assert.Single(read<List<Package>>("json/all_packages.json"));
         Assert.Equal("U", package.identifier);
+        Assert.True(package.topic_mapped);
         var courses = ContentSyncService.getInstance().getAllCourses(package);
         Assert.Equal(2, courses.Count);
         foreach (var course in courses)

@@ -98,7 +98,7 @@ namespace MireLio.Util.Theme
             // High contrast wins over dark: dark set to true with high contrast on picks the
             // HighContrast file.
             string variant = SystemParameters.HighContrast ? "HighContrast" : (dark ? "Dark" : "Light");
-            var source = new Uri("/DalveRix;component/Theme/AppSemanticColors." + variant + ".xaml", UriKind.Relative);
+            var source = new Uri("/DalveRix;component/src/Theme/AppSemanticColors." + variant + ".xaml", UriKind.Relative);
             var dictionaries = Application.Current.Resources.MergedDictionaries;
             // Only the first dictionary whose source contains AppSemanticColors is removed. The
             // new one is appended, and being last in MergedDictionaries, its keys take precedence
