@@ -23,11 +23,11 @@ namespace DalveRix.Views.Dialogs
         public ActivationPrompt()
         {
             InitializeComponent();
+            this.website = KStrings.URL_BUY_LICENSE;
+            this.customerCareNumber = KStrings.CUSTOMER_CARE_NUMBER;
             // The window is its own binding source for the website and customerCareNumber bindings
             // in the markup.
             this.DataContext = this;
-            this.website = KStrings.URL_BUY_LICENSE;
-            this.customerCareNumber = KStrings.CUSTOMER_CARE_NUMBER;
         }
 
         #region EVENT HANDLERS

@@ -31,13 +31,13 @@ namespace MireLio.Views.Dialogs {
 
         public ActivationDialog() {
             InitializeComponent();
-            DataContext = this;
             activationLogic = ActivationLogic.getInstance();
 
             productKey = activationLogic.getProductKey();
             // The display form comes from Helpers.addSpaces with 4; copying uses the unformatted
             // productKey.
             productKeyFormatted = Helpers.addSpaces(productKey, 4);
+            DataContext = this;
             refreshStatusCard();
         }
 
