@@ -58,4 +58,18 @@ public class GamesTests
         Assert.Equal(1, stored.guessDistribution[2]);
         Assert.Equal(DailyWordSelector.dateKey(DateTime.Now), stored.lastCompletedDailyDate);
     }
+
+    static string wordFolder([System.Runtime.CompilerServices.CallerFilePath] string file = "") =>
+        Path.Combine(Path.GetDirectoryName(file), "..", "..", "002_DalveRix", "Assets", "word_challenge");
+
+    [Fact]
+    public void ShippedWordListGivesADailyFiveLetterAnswer()
+    {
+        string folder = wordFolder();
+        var answers = MireLio.Util.BundledJsonReader.read<List<string>>(folder, "answer_words.json");
+        Assert.NotEmpty(answers);
+        string answer = answers[DailyWordSelector.selectAnswerIndex(new DateTime(2026, 12, 25), answers.Count)];
+        Assert.Matches("^[a-z]{5}$", answer);
+        Assert.All(MireLio.Util.BundledJsonReader.read<List<string>>(folder, "accepted_guesses.json"), w => Assert.Matches("^[a-z]{5}$", w));
+    }
 }

@@ -74,6 +74,7 @@ namespace MireLio.ViewModel {
 
         public void init() {
             setOptionsCtrl.setExamSession(examSession);
+            coursesList?.Where(course => course.selected).ToList().ForEach(courseSelected);
         }
 
         public void onWindowClosed() {

@@ -208,7 +208,7 @@ namespace DalveRix.Util.DB
                 totalVisited = Convert.ToInt32(reader["total_visited"]),
                 examScore = Convert.ToDouble(reader["exam_score"]),
                 totalScorePercent = (float)Convert.ToDouble(reader["total_score_percent"]),
-                created_at = reader["created_at"] as string,
+                created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss"),
             };
             var uploadedAt = reader["uploaded_at"];
             // A NULL uploaded_at stays null, so callers can tell results that were never uploaded.
@@ -242,8 +242,8 @@ namespace DalveRix.Util.DB
 
         public static void markAsUploaded(ExamResult examResult)
         {
-            // Stores the local time as text in the current culture's default DateTime format.
-            update(examResult.id, new { uploaded_at = DateTime.Now.ToString() });
+            // Stored in the layout the DATETIME column reads back; other text fails to read as a date.
+            update(examResult.id, new { uploaded_at = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
         }
     }
 
@@ -539,7 +539,7 @@ namespace DalveRix.Util.DB
                         score_percent = (float)Convert.ToDouble(reader["score_percent"]),
                         total_attempted = Convert.ToInt32(reader["total_attempted"]),
                         total_visited = Convert.ToInt32(reader["total_visited"]),
-                        created_at = reader["created_at"] as string
+                        created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss")
                     };
                     list.Add(ecr);
                 }

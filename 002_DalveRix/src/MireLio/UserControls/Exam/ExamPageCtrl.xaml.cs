@@ -79,6 +79,9 @@ namespace MireLio.UserControls.Exam
                 case EventMessage.EVENT_QUESTION_ANSWER_KEY_PRESSED:
                     examPageVM.questionOptionKeyPressed(eventMessage.message);
                     break;
+                case EventMessage.EVENT_QUESTION_ANSWER_SELECTED:
+                    examPageVM.refreshQuestionNoTiles();
+                    break;
             }
         }
 
