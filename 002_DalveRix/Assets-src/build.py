@@ -78,8 +78,16 @@ def main():
         bundled.append(dict(status, installed_version=1, downloaded=True))
         served.append(dict(status, course_sessions=[{"id": s["id"], "session": s["session"]} for s in course["sessions"]]))
     novel = src["novel"]
-    write(os.path.join(main_folder, f"questions/course_{novel['course_id']}_topics.json"),
-          encrypt([dict(t, course_id=novel["course_id"]) for t in novel["topics"]]))
+    files = course_files(novel)
+    del files[f"questions/course_{novel['id']}.json"]
+    files[f"questions/courses_{novel['exam_content_id']}.json"] = encrypt(
+        [{k: novel[k] for k in ("id", "course_code", "course_title")}])
+    for name, text in files.items():
+        write(os.path.join(main_folder, name), text)
+    write(os.path.join(main_folder, f"questions/classes_{ec['id']}.json"), json.dumps(
+        [{"id": c["id"], "title": c["title"]} for c in src["classes"]], ensure_ascii=False, indent=1))
+    write(os.path.join(main_folder, f"questions/topic_classes_{ec['id']}.json"), json.dumps(
+        [{"topic_id": t, "classification_id": c["id"]} for c in src["classes"] for t in c["topics"]], ensure_ascii=False, indent=1))
 
     def catalogue(courses):
         p = {k: v for k, v in pkg.items() if k != "exam_content"}

@@ -34,5 +34,16 @@ public class BundledContentTests
                 Assert.All(questions, q => Assert.Contains(q.topicId, topicIds));
             }
         }
+        var classIds = JsonConvert.DeserializeObject<List<Classification>>(File.ReadAllText(Path.Combine(repo(), "002_DalveRix", "Assets", "Content", "main", "questions", $"classes_{package.exam_contents[0].id}.json"))).Select(c => c.id);
+        Assert.All(JsonConvert.DeserializeObject<List<TopicClassification>>(File.ReadAllText(Path.Combine(repo(), "002_DalveRix", "Assets", "Content", "main", "questions", $"topic_classes_{package.exam_contents[0].id}.json"))), tc => Assert.Contains(tc.classification_id, classIds));
+    }
+
+    [Fact]
+    public void WoundsToWingsPracticeHasItsCourseAndQuestions()
+    {
+        var course = Assert.Single(read<List<Course>>("Content/main/questions/courses_1.json"));
+        Assert.Equal("Wounds to Wings", course.course_code);
+        var session = Assert.Single(read<List<CourseYear>>($"Content/main/questions/course_{course.id}_sessions.json"));
+        Assert.Equal(session.questions_count, read<List<Question>>($"Content/main/questions/course_session_{session.id}_questions.json").Count);
     }
 }
