@@ -165,7 +165,7 @@ app.MapGet("/api/exams/{reference}/launch", (string reference) =>
         ["shuffle"] = str(ev, "shuffle") == "true", ["exam_type"] = str(ev, "exam_type") == "" ? "event-mock" : str(ev, "exam_type"),
         ["courses"] = new JsonArray(((ev["courses"] as JsonArray)?.OfType<JsonObject>() ?? []).Select(c => (JsonNode)new JsonObject
         {
-            ["course_id"] = num(session(num(c, "course_session_id")), "course_id"), ["course_session_id"] = num(c, "course_session_id"), ["number_of_questions"] = copy(c["num_of_questions"])
+            ["course_id"] = num(session(num(c, "course_session_id")), "course_id"), ["course_session_id"] = num(c, "course_session_id"), ["number_of_questions"] = num(c, "num_of_questions")
         }).ToArray())
     });
 });
@@ -322,7 +322,7 @@ chat.AddEndpointFilter(async (ctx, next) =>
 string me(HttpRequest r) => r.Headers["X-App-User-ID"].ToString();
 JsonObject conversation(HttpRequest r, string id) => store.items("conversations").FirstOrDefault(c => str(c, "key") == id && str(c, "user") == me(r));
 JsonObject conversationJson(JsonObject c) => new JsonObject { ["id"] = str(c, "key"), ["messages"] = copy(c["messages"]) };
-chat.MapGet("", (HttpRequest r) => json(new JsonObject { ["data"] = new JsonArray(store.items("conversations").Where(c => str(c, "user") == me(r)).Select(c => (JsonNode)new JsonObject { ["id"] = str(c, "key") }).ToArray()) }));
+chat.MapGet("", (HttpRequest r) => json(new JsonObject { ["data"] = new JsonArray(store.items("conversations").Where(c => str(c, "user") == me(r)).Reverse().Select(c => (JsonNode)new JsonObject { ["id"] = str(c, "key") }).ToArray()) }));
 chat.MapPost("", (HttpRequest r) =>
 {
     var c = new JsonObject { ["user"] = me(r), ["key"] = Guid.NewGuid().ToString("N"), ["messages"] = new JsonArray() };

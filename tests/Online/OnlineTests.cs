@@ -41,6 +41,7 @@ public class OnlineTests
         }
         return ($"http://localhost:{port}/", data);
     });
+    static string testsDir([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(Path.GetDirectoryName(file));
     static string url(string path) => server.Value.url + path;
     static List<KeyValuePair<string, string>> form(params string[] kv) =>
         Enumerable.Range(0, kv.Length / 2).Select(i => new KeyValuePair<string, string>(kv[2 * i], kv[2 * i + 1])).ToList();
@@ -122,6 +123,8 @@ public class OnlineTests
         Assert.Contains("Optics (PHY, 30%)", reply.content);
         var stored = AiConversation.fromJson(await send(HttpMethod.Get, "/" + conversation.id, null));
         Assert.Equal(2, stored.messages.Count);
+        var newer = AiConversation.fromJson(await send(HttpMethod.Post, "", new { }));
+        Assert.Equal(newer.id, (string)(await send(HttpMethod.Get, "", null))["data"][0]["id"]); // the panel resumes the first listed
     }
 
     [Fact]
@@ -166,7 +169,7 @@ public class OnlineTests
     {
         int me = await register("ed", "K-org");
         var payload = new JObject { ["request_key"] = "rk1", ["title"] = "Physics mock", ["duration"] = 45, ["num_of_subjects"] = 1, ["exam_content_id"] = 1,
-            ["show_result"] = true, ["courses"] = new JArray(new JObject { ["course_session_id"] = 9, ["num_of_questions"] = 20, ["topics"] = new JArray() }), ["app_user_id"] = me };
+            ["show_result"] = true, ["courses"] = new JArray(new JObject { ["course_session_id"] = 9, ["num_of_questions"] = null, ["topics"] = new JArray() }), ["app_user_id"] = me };
         var created = await NetworkClient.client.PostAsync(url($"api/organizer/events?app_user_id={me}"), new StringContent(payload.ToString(), Encoding.UTF8, "application/json"));
         var made = JObject.Parse(await created.Content.ReadAsStringAsync());
         Assert.True((bool)made["success"], (string)made["message"]);
@@ -175,7 +178,8 @@ public class OnlineTests
         var shown = await NetworkClient.post<GenericResponse<Event>>(url("api/events/show"), form("event_code", code));
         Assert.Equal(("Physics mock", 45, "9"), (shown.data.title, shown.data.duration, shown.data.event_courses.Single().course_session_id));
         var launch = await NetworkClient.get<GenericResponse<ExamLaunchConfiguration>>(url($"api/exams/{code}/launch"));
-        Assert.Equal((45, "event-mock", 9, 20), (launch.data.duration_minutes, launch.data.exam_type, launch.data.courses.Single().course_session_id, launch.data.courses.Single().number_of_questions));
+        Assert.True(launch.isSuccessful, launch.message); // "All available questions" is sent as null
+        Assert.Equal((45, "event-mock", 9, 0), (launch.data.duration_minutes, launch.data.exam_type, launch.data.courses.Single().course_session_id, launch.data.courses.Single().number_of_questions));
     }
 
     [Fact]
@@ -231,6 +235,14 @@ public class OnlineTests
         Assert.True(shown.isSuccessful, shown.message);
         Assert.Equal(("Nursing", "Care of patients"), (shown.data.name, shown.data.description));
         Assert.False((await NetworkClient.get<OkResponse<Department>>(url("brochure/api/departments/77/show"))).isSuccessful);
+    }
+
+    [Fact]
+    public void shippedDepartmentsListTheCareerGuidancePages()
+    {
+        var departments = BundledJsonReader.read<List<Department>>(Path.Combine(testsDir(), "..", "002_DalveRix", "Assets", "Content", "gc_content"), "departments.json");
+        Assert.NotEmpty(departments);
+        Assert.All(departments, d => Assert.False(d.id <= 0 || string.IsNullOrWhiteSpace(d.name)));
     }
 
     [Fact]
