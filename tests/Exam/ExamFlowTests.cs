@@ -29,7 +29,7 @@ namespace DalveRix.Tests.Exam
         }
 
         [Fact]
-        public void submittedExamIsScoredIntoItsResult()
+        public void submittedExamIsScoredIntoItsResultAndSaved()
         {
             var session = answeredExam();
             session.processResult();
@@ -41,6 +41,22 @@ namespace DalveRix.Tests.Exam
             Assert.Equal(2, result.totalAttempted);
             Assert.Equal(ExamSession.MODE_REVIEW, result.mode);
             Assert.True(result.showResult && result.canViewResult());
+
+            using var cnn = openDb(DalveRix.Util.DB.ExamCourseResultRepository.CREATE_TABLE, DalveRix.Util.DB.QuestionAttemptRepository.CREATE_TABLE);
+            var exam = session.examsList[0];
+            int courseResultId = DalveRix.Util.DB.ExamCourseResultRepository.create(cnn, null, 1, "ada", exam);
+            exam.questionsList.ForEach(q => DalveRix.Util.DB.QuestionAttemptRepository.create(cnn, null, 1, courseResultId, "ada", 3, exam, q));
+            using var saved = new System.Data.SQLite.SQLiteCommand("SELECT c.score_count, c.total_attempted, SUM(a.is_attempted), SUM(a.is_correct) FROM exam_course_results c JOIN question_attempts a ON a.exam_course_result_id = c.id", cnn).ExecuteReader();
+            Assert.True(saved.Read());
+            Assert.Equal((1, 2, 2, 1), (saved.GetInt32(0), saved.GetInt32(1), saved.GetInt32(2), saved.GetInt32(3)));
+        }
+
+        static System.Data.SQLite.SQLiteConnection openDb(params string[] tables)
+        {
+            var cnn = new System.Data.SQLite.SQLiteConnection("Data Source=" + System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".db"));
+            cnn.Open();
+            foreach (string table in tables) new System.Data.SQLite.SQLiteCommand(table, cnn).ExecuteNonQuery();
+            return cnn;
         }
 
         [Fact]
@@ -80,6 +96,26 @@ namespace DalveRix.Tests.Exam
             Assert.True(graded.isAttempted && graded.isGraded);
             Assert.False(blank.isAttempted || blank.isGraded);
             Assert.Equal(40, TheoryExamResult.generate("Ada", null, 7, "BIO", 3, new List<TheoryQuestion> { graded, blank }).scorePercent);
+        }
+
+        [Fact]
+        public void mistakeReviewLadderClimbsOnCorrectStepsBackOnWrongAndKeepsUsersApart()
+        {
+            using var cnn = openDb(DalveRix.Util.DB.MistakeReviewItemRepository.CREATE_TABLE);
+            var exam = answeredExam().examsList[0];
+            int step(string user, string chosen)
+            {
+                DalveRix.Util.DB.MistakeReviewItemRepository.record(cnn, null, user, 3, exam, question(2, "B", chosen));
+                return DalveRix.Util.DB.MistakeReviewItemRepository.findByQuestion(cnn, null, user, 3, 2)?.interval_index ?? -1;
+            }
+
+            Assert.Equal(-1, step("ada", "B"));   // a correct answer never missed makes no item
+            Assert.Equal(-1, step("ada", null));  // nor does a skipped one
+            Assert.Equal(0, step("ada", "C"));
+            Assert.Equal(new[] { 1, 2, 3, 3 }, new[] { step("ada", "B"), step("ada", "B"), step("ada", "B"), step("ada", "B") });
+            Assert.Equal(2, step("ada", "A"));
+            Assert.Equal(2, DalveRix.Util.DB.MistakeReviewItemRepository.findByQuestion(cnn, null, "ada", 3, 2).missed_count);
+            Assert.Equal(-1, step("ben", "B"));
         }
     }
 }
