@@ -9,11 +9,8 @@ using Xunit;
 // Reads the content the program ships (002_DalveRix/Assets).
 public class BundledContentTests
 {
-    static string repo([System.Runtime.CompilerServices.CallerFilePath] string file = "") =>
-        Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
     static T read<T>(string relative) =>
-        JsonConvert.DeserializeObject<T>(MCrypt.getInstance().Decrypt(File.ReadAllText(Path.Combine(repo(), "002_DalveRix", "Assets", relative))));
+        JsonConvert.DeserializeObject<T>(MCrypt.getInstance().Decrypt(File.ReadAllText(Path.Combine(ShippedAssets.folder, relative))));
 
     [Fact]
     public void BundledPackageCoursesHaveQuestionsWithAnswersAndTopics()
@@ -34,8 +31,8 @@ public class BundledContentTests
                 Assert.All(questions, q => Assert.Contains(q.topicId, topicIds));
             }
         }
-        var classIds = JsonConvert.DeserializeObject<List<Classification>>(File.ReadAllText(Path.Combine(repo(), "002_DalveRix", "Assets", "Content", "main", "questions", $"classes_{package.exam_contents[0].id}.json"))).Select(c => c.id);
-        Assert.All(JsonConvert.DeserializeObject<List<TopicClassification>>(File.ReadAllText(Path.Combine(repo(), "002_DalveRix", "Assets", "Content", "main", "questions", $"topic_classes_{package.exam_contents[0].id}.json"))), tc => Assert.Contains(tc.classification_id, classIds));
+        var classIds = JsonConvert.DeserializeObject<List<Classification>>(File.ReadAllText(Path.Combine(ShippedAssets.folder, "Content", "main", "questions", $"classes_{package.exam_contents[0].id}.json"))).Select(c => c.id);
+        Assert.All(JsonConvert.DeserializeObject<List<TopicClassification>>(File.ReadAllText(Path.Combine(ShippedAssets.folder, "Content", "main", "questions", $"topic_classes_{package.exam_contents[0].id}.json"))), tc => Assert.Contains(tc.classification_id, classIds));
     }
 
     [Fact]

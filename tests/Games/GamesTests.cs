@@ -59,13 +59,10 @@ public class GamesTests
         Assert.Equal(DailyWordSelector.dateKey(DateTime.Now), stored.lastCompletedDailyDate);
     }
 
-    static string wordFolder([System.Runtime.CompilerServices.CallerFilePath] string file = "") =>
-        Path.Combine(Path.GetDirectoryName(file), "..", "..", "002_DalveRix", "Assets", "word_challenge");
-
     [Fact]
     public void ShippedWordListGivesADailyFiveLetterAnswer()
     {
-        string folder = wordFolder();
+        string folder = Path.Combine(ShippedAssets.folder, "word_challenge");
         var answers = MireLio.Util.BundledJsonReader.read<List<string>>(folder, "answer_words.json");
         Assert.NotEmpty(answers);
         string answer = answers[DailyWordSelector.selectAnswerIndex(new DateTime(2026, 12, 25), answers.Count)];

@@ -41,7 +41,6 @@ public class OnlineTests
         }
         return ($"http://localhost:{port}/", data);
     });
-    static string testsDir([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(Path.GetDirectoryName(file));
     static string url(string path) => server.Value.url + path;
     static List<KeyValuePair<string, string>> form(params string[] kv) =>
         Enumerable.Range(0, kv.Length / 2).Select(i => new KeyValuePair<string, string>(kv[2 * i], kv[2 * i + 1])).ToList();
@@ -240,7 +239,7 @@ public class OnlineTests
     [Fact]
     public void shippedDepartmentsListTheCareerGuidancePages()
     {
-        var departments = BundledJsonReader.read<List<Department>>(Path.Combine(testsDir(), "..", "002_DalveRix", "Assets", "Content", "gc_content"), "departments.json");
+        var departments = BundledJsonReader.read<List<Department>>(Path.Combine(ShippedAssets.folder, "Content", "gc_content"), "departments.json");
         Assert.NotEmpty(departments);
         Assert.All(departments, d => Assert.False(d.id <= 0 || string.IsNullOrWhiteSpace(d.name)));
     }
