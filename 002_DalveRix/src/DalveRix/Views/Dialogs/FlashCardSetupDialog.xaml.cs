@@ -35,9 +35,7 @@ namespace DalveRix.Views.Dialogs
         public static Result show(FileReader fileReader)
         {
             var dialog = new FlashCardSetupDialog(fileReader);
-            if (Application.Current?.MainWindow != null && Application.Current.MainWindow.IsVisible)
-                dialog.Owner = Application.Current.MainWindow;
-            return dialog.ShowDialog() == true ? dialog.result : null;
+            return Helpers.ShowOwnedDialog(dialog) == true ? dialog.result : null;
         }
 
         private void cbCourse_SelectionChanged(object sender, SelectionChangedEventArgs e)
