@@ -43,4 +43,15 @@ public class ContentTests
         Assert.Throws<ContentImportException>(() => install(makeZip("not encrypted"), bad));
         Assert.False(File.Exists(Path.Combine(bad, "questions", "course_7.json")));
     }
+
+    [Fact]
+    public void ImportingOneCourseKeepsTheBundledCoursesInstalled()
+    {
+        var dest = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "content");
+        install(makeZip(MCrypt.getInstance().Encrypt("[{\"id\":1,\"session\":\"2020\"}]")), dest);
+        var shipped = Path.Combine(ShippedAssets.folder, "Content", "main");
+        Assert.True(CoursesDownloadController.hasCourseFiles(7, dest, shipped));
+        Assert.True(CoursesDownloadController.hasCourseFiles(1, dest, shipped));
+        Assert.False(CoursesDownloadController.hasCourseFiles(335, dest, shipped));
+    }
 }

@@ -519,12 +519,10 @@ namespace MireLio.Util.Content
                 foreach (var c in examContent.courses)
                 {
                     // A course counts as installed only when both its questions file and its
-                    // sessions file exist and are non-empty. For example, a zero-byte sessions
-                    // file leaves downloaded false.
-                    string questionsFile = Path.Combine(contentDir, "questions", $"course_{c.id}.json");
-                    string sessionsFile = Path.Combine(contentDir, "questions", $"course_{c.id}_sessions.json");
-                    bool hasStructure = File.Exists(questionsFile) && new FileInfo(questionsFile).Length > 0 &&
-                        File.Exists(sessionsFile) && new FileInfo(sessionsFile).Length > 0;
+                    // sessions file exist and are non-empty where the readers look: the content
+                    // folder, then the content shipped with the program. For example, a zero-byte
+                    // sessions file leaves downloaded false.
+                    bool hasStructure = hasCourseFiles(c.id, contentDir, Settings.MAIN_BASE_FOLDER);
                     // This is assigned for every course, so a course previously marked downloaded
                     // that lacks either file is reset to false.
                     c.downloaded = hasStructure;
@@ -566,6 +564,18 @@ namespace MireLio.Util.Content
                 isImporting = false;
                 raiseChanged();
             }
+        }
+
+        // Finds each of a course's two files as FileReader.resolveContentPath does: the download
+        // folder first, then the shipped content.
+        internal static bool hasCourseFiles(int courseId, string downloadFolder, string shippedFolder)
+        {
+            return new[] { $"course_{courseId}.json", $"course_{courseId}_sessions.json" }.All(name =>
+            {
+                string path = Path.Combine(downloadFolder, "questions", name);
+                if (!File.Exists(path)) path = Path.Combine(shippedFolder, "questions", name);
+                return File.Exists(path) && new FileInfo(path).Length > 0;
+            });
         }
 
         private static string tempZipPath(CourseStatus courseStatus)

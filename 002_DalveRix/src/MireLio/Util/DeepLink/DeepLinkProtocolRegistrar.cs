@@ -3,7 +3,6 @@
  * executable with the link as one quoted argument.
  */
 using System;
-using System.Reflection;
 using Microsoft.Win32;
 
 namespace MireLio.Util.DeepLink {
@@ -15,7 +14,7 @@ namespace MireLio.Util.DeepLink {
         /// </summary>
         public static void ensureRegistered(string schemeName) {
             try {
-                string exePath = Assembly.GetEntryAssembly().Location;
+                string exePath = Environment.ProcessPath;
                 // Quoting both the path and %1 keeps paths and links that contain spaces as single
                 // arguments.
                 string command = $"\"{exePath}\" \"%1\"";
