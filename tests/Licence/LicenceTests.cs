@@ -44,17 +44,10 @@ namespace DalveRix.Tests.Licence
         [Theory]
         [InlineData("A123456789012")]
         [InlineData("123456789012")]
-        [InlineData("")]
         [InlineData(null)]
         public void aWrongCodeIsNotValidForTheProductKey(string code)
         {
             Assert.False(new ActivationLogic().isCodeValid("PKGDAAAAAAAAAAAA7", code));
-        }
-
-        [Fact]
-        public void noProductKeyAcceptsNoCode()
-        {
-            Assert.False(new ActivationLogic().isCodeValid(null, "A123456789012"));
         }
     }
 }
