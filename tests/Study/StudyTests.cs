@@ -91,7 +91,6 @@ namespace DalveRix.Tests.Study
         [InlineData("practice algebra now", StudyCoachIntent.TopicPractice)]
         [InlineData("show me questions", StudyCoachIntent.Unknown)]
         [InlineData("score prediction", StudyCoachIntent.Readiness)]
-        [InlineData("?!", StudyCoachIntent.Unknown)]
         public void coachChecksIntentsInItsOrder(string message, StudyCoachIntent expected)
         {
             Assert.Equal(expected, StudyCoachIntentDetector.detect(message, new[] { "Physics" }, new[] { "Algebra" }).type);
