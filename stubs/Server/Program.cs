@@ -128,7 +128,8 @@ JsonObject session(int sessionId)
     return new JsonObject { ["id"] = sessionId };
 }
 IEnumerable<JsonObject> uploadsFor(JsonObject ev) => store.items("uploads").Where(u =>
-    new[] { "event_code", "eventCode", "event_id" }.Select(k => str(u, k)).Any(v => v != "" && (v == str(ev, "code") || v == str(ev, "id"))));
+    new[] { "event_code", "eventCode", "event_id" }.Select(k => str(u, k)).Any(v => v != "" && (v == str(ev, "code")
+        || v == str(ev, "id") && (str(u, "exam_type") == "Challenge") == store.items("challenge_events").Contains(ev))));
 string scoreOf(JsonObject u) => new[] { "score_percent", "totalScorePercent", "score", "totalScore" }.Select(k => str(u, k)).FirstOrDefault(v => v != "") ?? "";
 JsonObject eventJson(JsonObject ev)
 {
@@ -162,7 +163,7 @@ app.MapGet("/api/exams/{reference}/launch", (string reference) =>
     return baseReply(true, "", new JsonObject
     {
         ["id"] = num(ev, "id"), ["exam_content_id"] = num(ev, "exam_content_id"), ["duration_minutes"] = num(ev, "duration"),
-        ["shuffle"] = str(ev, "shuffle") == "true", ["exam_type"] = str(ev, "exam_type") == "" ? "event-mock" : str(ev, "exam_type"),
+        ["shuffle"] = str(ev, "shuffle") == "true", ["exam_type"] = str(ev, "exam_type") == "" ? (store.items("challenge_events").Contains(ev) ? "challenge" : "event-mock") : str(ev, "exam_type"),
         ["courses"] = new JsonArray(((ev["courses"] as JsonArray)?.OfType<JsonObject>() ?? []).Select(c => (JsonNode)new JsonObject
         {
             ["course_id"] = num(session(num(c, "course_session_id")), "course_id"), ["course_session_id"] = num(c, "course_session_id"), ["number_of_questions"] = num(c, "num_of_questions")
