@@ -53,11 +53,15 @@ namespace TheArtOfDev.HtmlRenderer.WPF
         protected override Size MeasureOverride(Size constraint) { view.Measure(constraint); return view.DesiredSize; }
         protected override Size ArrangeOverride(Size arrangeBounds) { view.Arrange(new Rect(arrangeBounds)); return arrangeBounds; }
 
-        // "<p>a&amp;b</p><p>c</p>" becomes "a&b\nc": line-ending tags become line breaks, the
-        // other tags are dropped and entities decoded.
+        // "<h3>T</h3><p>a&amp;b</p><p>2<sup>3</sup>, a<sup>m+n</sup>, 1101<sub>2</sub></p>" becomes
+        // "T\na&b\n2^3, a^(m+n), 1101_2": line-ending tags (headings and lists too) become line breaks,
+        // a power or index keeps its ^ or _ (bracketed unless it is one word), the other tags are
+        // dropped and entities decoded.
         private static string ToPlainText(string html)
         {
-            string text = Regex.Replace(html ?? "", @"<br\s*/?>|</p>|</div>|</li>|</tr>", "\n", RegexOptions.IgnoreCase);
+            string text = Regex.Replace(html ?? "", @"<br\s*/?>|</p>|</div>|</li>|</tr>|</h\d>|</[uo]l>", "\n", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"<(su[pb])\b[^>]*>(.*?)</\1\s*>", m => (m.Groups[1].Value.ToLowerInvariant() == "sup" ? "^" : "_")
+                + (Regex.IsMatch(m.Groups[2].Value, @"^\w+$") ? m.Groups[2].Value : "(" + m.Groups[2].Value + ")"), RegexOptions.IgnoreCase | RegexOptions.Singleline);
             return WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", "")).Trim();
         }
     }
