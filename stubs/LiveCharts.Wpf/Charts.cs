@@ -1,5 +1,5 @@
 // Stand-in for the LiveCharts.Wpf package (not served here): chart, axis and series types that
-// hold what the program sets; the chart draws nothing.
+// hold what the program sets; the charts draw nothing, and the gauge shows its value as text.
 using System;
 using System.Collections;
 using System.Windows;
@@ -64,11 +64,17 @@ namespace LiveCharts.Wpf
 
     public class PieSeries : Series { }
 
-    public class Gauge : Control
+    /// <summary>Shows its value as a number in large type, e.g. 72.6 as "73"; no dial is drawn.</summary>
+    public class Gauge : ContentControl
     {
+        private double value;
         public double From { get; set; }
         public double To { get; set; } = 100;
-        public double Value { get; set; }
+        public double Value
+        {
+            get => value;
+            set { this.value = value; Content = new TextBlock { Text = value.ToString("N0"), FontSize = 48, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center }; }
+        }
     }
 }
 
