@@ -1,5 +1,6 @@
 using System.Data.SQLite;
 using DalveRix.Util.DB;
+using DalveRix.Views.Dialogs;
 using MireLio.Model;
 using MireLio.Util;
 using Xunit;
@@ -45,5 +46,12 @@ public class CoreTests
         var only = Assert.Single(received);
         Assert.Equal(EventMessage.EVENT_QUESTION_ANSWER_SELECTED, only.eventId);
         Assert.Equal("exam", only.data);
+    }
+
+    [Fact]
+    public void ConfirmChoiceSetByNoButtonReadsNegative()
+    {
+        // showChoice returns its unset field when the window closes with no button pressed.
+        Assert.Equal(ConfirmChoice.Negative, default(ConfirmChoice));
     }
 }

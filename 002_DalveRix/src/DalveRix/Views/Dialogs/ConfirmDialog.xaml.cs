@@ -11,13 +11,11 @@ using System.Windows.Controls;
 
 namespace DalveRix.Views.Dialogs
 {
-    public enum ConfirmChoice { Positive, Neutral, Negative }
-
     public partial class ConfirmDialog : Window
     {
         /// <summary>
         /// Set by whichever button handler runs before the window closes; showChoice reads it after
-        /// ShowDialog returns.
+        /// ShowDialog returns. Closing with no button leaves it at Negative, ConfirmChoice's first member.
         /// </summary>
         private ConfirmChoice choice;
 
