@@ -121,6 +121,9 @@ namespace MireLio.Util {
             // The header is added before navigation so the page renders with it; full-bleed mode
             // is then decided by the page's type name alone.
             addGenericHeaderIfNeeded(page);
+            // A frame passes no inherited values to its pages, so each page takes the theme's text
+            // colour itself, as the main window does.
+            page?.SetResourceReference(Page.ForegroundProperty, "MaterialDesignBody");
             fullBleed = isImmersivePage(page);
             homeContent.Visibility = Visibility.Collapsed;
             frame.Visibility = Visibility.Visible;
