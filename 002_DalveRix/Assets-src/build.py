@@ -33,6 +33,11 @@ def course_files(course):
     sessions = []
     for s in course["sessions"]:
         sessions.append({"id": s["id"], "course_id": cid, "session": s["session"], "questions_count": len(s["questions"])})
+        if s.get("theory"):
+            sessions[-1]["theory_questions_count"] = len(s["theory"])
+            files[f"questions/course_session_{s['id']}_theory_questions.json"] = encrypt(
+                [{"id": q["id"], "question_no": n, "question": q["question"], "topic_id": str(q["topic_id"]),
+                  "course_session_id": s["id"]} for n, q in enumerate(s["theory"], 1)])
         questions = [{"id": q["id"], "question_no": n, "question": q["question"],
                       "option_a": q["options"][0], "option_b": q["options"][1],
                       "option_c": q["options"][2], "option_d": q["options"][3],
@@ -61,39 +66,52 @@ def main():
         src = json.load(f)
     main_folder = os.path.join(ASSETS, "Content", "main")
     pkg, ec = src["package"], src["package"]["exam_content"]
-    bundled, served = [], []
-    for course in src["courses"]:
+
+    def ship(course, ec_id, preloaded=False):
+        """Writes one course's files to Assets and the stand-in's folder; returns its bundled and served entries.
+        A preloaded course (exam contents 1 and 5) is listed by courses_<id>.json, not by its own course file."""
         files = course_files(course)
         for name, text in files.items():
-            write(os.path.join(main_folder, name), text)
+            if not (preloaded and name == f"questions/course_{course['id']}.json"):
+                write(os.path.join(main_folder, name), text)
         archive = zipped(files)
         os.makedirs(SERVER, exist_ok=True)
         with open(os.path.join(SERVER, f"course_{course['id']}.zip"), "wb") as f:
             f.write(archive)
         write(os.path.join(SERVER, f"course_{course['id']}.json"), json.dumps(
-            {k: course[k] for k in ("id", "course_code", "course_title", "syllabus")}, ensure_ascii=False, indent=1))
-        status = {"id": course["id"], "exam_content_id": ec["id"], "course_code": course["course_code"],
+            {k: course[k] for k in ("id", "course_code", "course_title", "syllabus") if k in course}, ensure_ascii=False, indent=1))
+        for s in course["sessions"]:
+            if s.get("theory"):  # the marking guides, which only the server holds
+                write(os.path.join(SERVER, f"course_session_{s['id']}_theory_questions.json"), json.dumps(
+                    [{"id": q["id"], "answer": q["answer"]} for q in s["theory"]], ensure_ascii=False, indent=1))
+        status = {"id": course["id"], "exam_content_id": ec_id, "course_code": course["course_code"],
                   "course_title": course["course_title"], "file_size": len(archive),
                   "topics_count": len(course["topics"]), "sessions_count": len(course["sessions"]), "version": 1}
-        bundled.append(dict(status, installed_version=1, downloaded=True))
-        served.append(dict(status, course_sessions=[{"id": s["id"], "session": s["session"]} for s in course["sessions"]]))
-    novel = src["novel"]
-    files = course_files(novel)
-    del files[f"questions/course_{novel['id']}.json"]
-    files[f"questions/courses_{novel['exam_content_id']}.json"] = encrypt(
-        [{k: novel[k] for k in ("id", "course_code", "course_title")}])
-    for name, text in files.items():
-        write(os.path.join(main_folder, name), text)
+        return (dict(status, installed_version=1, downloaded=True),
+                dict(status, course_sessions=[{"id": s["id"], "session": s["session"]} for s in course["sessions"]]))
+
+    def entries(courses, ec_id, preloaded=False):
+        shipped = [ship(c, ec_id, preloaded) for c in courses]
+        if preloaded:
+            write(os.path.join(main_folder, f"questions/courses_{ec_id}.json"), encrypt(
+                [{k: c[k] for k in ("id", "course_code", "course_title", "syllabus") if k in c} for c in courses]))
+        return [b for b, _ in shipped], [s for _, s in shipped]
+
+    main_bundled, main_served = entries(src["courses"], ec["id"])
+    novel_bundled, novel_served = entries([src["novel"]], src["novel"]["exam_content_id"], True)
+    lit_bundled, lit_served = entries(src["literature"], 5, True)
     write(os.path.join(main_folder, f"questions/classes_{ec['id']}.json"), json.dumps(
         [{"id": c["id"], "title": c["title"]} for c in src["classes"]], ensure_ascii=False, indent=1))
     write(os.path.join(main_folder, f"questions/topic_classes_{ec['id']}.json"), json.dumps(
         [{"topic_id": t, "classification_id": c["id"]} for c in src["classes"] for t in c["topics"]], ensure_ascii=False, indent=1))
 
-    def catalogue(courses):
+    def catalogue(main_courses, novel_courses, lit_courses):
         p = {k: v for k, v in pkg.items() if k != "exam_content"}
-        return [dict(p, exam_contents=[dict(ec, courses=courses)])]
-    write(os.path.join(ASSETS, "json", "all_packages.json"), encrypt(catalogue(bundled)))
-    write(os.path.join(SERVER, "packages.json"), json.dumps(catalogue(served), ensure_ascii=False, indent=1))
+        second = dict(src["second_package"])
+        second["exam_contents"] = [dict(e, courses=novel_courses if e["id"] == 1 else lit_courses) for e in second["exam_contents"]]
+        return [dict(p, exam_contents=[dict(ec, courses=main_courses)]), second]
+    write(os.path.join(ASSETS, "json", "all_packages.json"), encrypt(catalogue(main_bundled, novel_bundled, lit_bundled)))
+    write(os.path.join(SERVER, "packages.json"), json.dumps(catalogue(main_served, novel_served, lit_served), ensure_ascii=False, indent=1))
 
 
 if __name__ == "__main__":

@@ -15,7 +15,7 @@ public class BundledContentTests
     [Fact]
     public void BundledPackageCoursesHaveQuestionsWithAnswersAndTopics()
     {
-        var package = Assert.Single(read<List<Package>>("json/all_packages.json"));
+        var package = read<List<Package>>("json/all_packages.json").Single(p => p.identifier == "U");
         Assert.Equal("U", package.identifier);
         Assert.True(package.topic_mapped);
         var courses = ContentSyncService.getInstance().getAllCourses(package);
