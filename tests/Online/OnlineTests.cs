@@ -3,6 +3,8 @@ using System.Net.Sockets;
 using System.Text;
 using DalveRix.Model.http;
 using MireLio.Model;
+using MireLio.Model.Content;
+using MireLio.Model.Exam;
 using MireLio.Model.Forum;
 using MireLio.Model.GC;
 using MireLio.Util;
@@ -14,22 +16,20 @@ using Xunit;
 
 // The program's URLs come from KStrings, whose type initializer builds WPF brushes and so cannot run
 // on Linux; these tests send the client's own requests (NetworkClient, its field shapes and response
-// types) to the stand-in server started in this process on a free port.
+// types) to the stand-in server started in this process on a free port, on the content folder it ships.
 public class OnlineTests
 {
+    static readonly string content = Path.Combine(ShippedAssets.folder, "..", "..", "stubs", "Server", "content");
     static readonly Lazy<string> server = new(() =>
     {
-        var dir = Directory.CreateTempSubdirectory().FullName;
-        var data = Path.Combine(dir, "data.json");
-        File.WriteAllText(data, "{\"theory_answers\":{\"7\":\"Plants use sunlight, chlorophyll and carbon dioxide\"}," +
-            "\"challenge_events\":[{\"id\":5,\"code\":\"WEEK5\",\"title\":\"Weekly challenge\",\"duration\":30}]}");
-        File.WriteAllBytes(Path.Combine(dir, "course_4.zip"), Encoding.ASCII.GetBytes("PK-course-4"));
+        var data = Path.Combine(Directory.CreateTempSubdirectory().FullName, "data.json");
+        File.WriteAllText(data, "{\"challenge_events\":[{\"id\":5,\"code\":\"WEEK5\",\"title\":\"Weekly challenge\",\"duration\":30}]}");
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         var main = typeof(StandInServer.Api).Assembly.EntryPoint;
-        new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString(), dir, data } })) { IsBackground = true }.Start();
+        new Thread(() => main.Invoke(null, new object[] { new[] { port.ToString(), content, data } })) { IsBackground = true }.Start();
         for (int i = 0; i < 200; i++)
         {
             try { using var c = new TcpClient("localhost", port); break; } catch (SocketException) { Thread.Sleep(100); }
@@ -79,15 +79,31 @@ public class OnlineTests
         Assert.Equal(newer.id, (string)(await send(HttpMethod.Get, "", null))["data"][0]["id"]); // the panel resumes the first listed
     }
 
+    // The theory tiles show for a package with has_theory and neither exam content 1 nor 2; its shipped theory
+    // questions are sent as EvaluateTheoryQuestionsService sends them and marked by the guides under the same ids.
     [Fact]
     public async Task theoryAnswerIsScoredAgainstTheGuide()
     {
+        T read<T>(string relative) =>
+            JsonConvert.DeserializeObject<T>(MCrypt.getInstance().Decrypt(File.ReadAllText(Path.Combine(ShippedAssets.folder, relative))));
+        var package = Assert.Single(read<List<Package>>("json/all_packages.json"), p => p.has_theory);
+        Assert.DoesNotContain(package.exam_contents, ec => ec.id == 1 || ec.id == 2);
+        var questions = ContentSyncService.getInstance().getAllCourses(package)
+            .SelectMany(c => read<List<CourseYear>>($"Content/main/questions/course_{c.id}_sessions.json"))
+            .Where(s => s.theory_questions_count > 0)
+            .SelectMany(s => read<List<TheoryQuestion>>($"Content/main/questions/course_session_{s.id}_theory_questions.json"))
+            .ToList();
+        Assert.NotEmpty(questions);
+        foreach (var q in questions) q.providedAnswer = "Not sure.";
+        questions.Single(q => q.id == 10151).providedAnswer = "Add the two equations to remove y, so x = 3; substitute into the first equation and check: y = 1.";
+
         var reply = await NetworkClient.postJson<JObject>(url("api/theory-questions/evaluate"),
-            new { theory_questions = new[] { new { id = 7, attempt = "Sunlight and chlorophyll." } } });
+            new { theory_questions = questions.ConvertAll(q => new { id = q.id, attempt = q.providedAnswer.Trim() }) });
         var check = EvaluateTheoryQuestionsService.validateResponses((bool?)reply["success"], (string)reply["message"],
-            reply["data"].ToObject<List<TheoryScoreResponse>>(), new[] { 7 }, out var scores);
+            reply["data"]?.ToObject<List<TheoryScoreResponse>>(), questions.Select(q => q.id), out var scores);
         Assert.True(check.isSuccessful, check.message);
-        Assert.Equal(40, scores[7].score); // 2 of the guide's 5 key words
+        Assert.Equal(100, scores[10151].score);
+        Assert.Equal(0, scores[10152].score);
 
         var unknown = await NetworkClient.postJson<JObject>(url("api/theory-questions/evaluate"), new { theory_questions = new[] { new { id = 8, attempt = "x" } } });
         Assert.False(EvaluateTheoryQuestionsService.validateResponses((bool?)unknown["success"], (string)unknown["message"], null, new[] { 8 }, out _).isSuccessful);
@@ -148,9 +164,9 @@ public class OnlineTests
     [Fact]
     public async Task courseArchiveIsDownloadedFromTheContentFolder()
     {
-        var target = Path.Combine(Directory.CreateTempSubdirectory().FullName, "course_4.zip");
-        Assert.True(await CourseContentDownloader.download(url("api/contents/courses/4/download"), target));
-        Assert.Equal("PK-course-4", File.ReadAllText(target));
+        var target = Path.Combine(Directory.CreateTempSubdirectory().FullName, "course_1.zip");
+        Assert.True(await CourseContentDownloader.download(url("api/contents/courses/1/download"), target));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(content, "course_1.zip")), File.ReadAllBytes(target));
         Assert.False(await CourseContentDownloader.download(url("api/contents/courses/404/download"), target + "x"));
     }
 }
