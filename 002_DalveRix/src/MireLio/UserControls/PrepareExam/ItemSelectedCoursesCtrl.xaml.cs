@@ -110,8 +110,8 @@ namespace MireLio.UserControls.PrepareExam
 
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
         {
-
-
+            course.selected = false;
+            MyEventBus.post(new EventMessage(EventMessage.EVENT_COURSE_DESELECTED, course));
         }
 
         private void ComboNumOfQuestion_SelectionChanged(object sender, SelectionChangedEventArgs e)
