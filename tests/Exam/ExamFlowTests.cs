@@ -89,6 +89,16 @@ namespace DalveRix.Tests.Exam
         }
 
         [Fact]
+        public void mixedSessionAttemptIsSavedUnderTheQuestionsOwnSession()
+        {
+            using var cnn = openDb(DalveRix.Util.DB.QuestionAttemptRepository.CREATE_TABLE);
+            var own = new CourseYear { id = 5 };
+            var exam = new Exams { course = new Course { id = 7 }, courseYear = new CourseYear { id = 0 }, sourceSessions = new Dictionary<int, CourseYear> { { 5, own } } };
+            DalveRix.Util.DB.QuestionAttemptRepository.create(cnn, null, 1, 1, "ada", 3, exam, new Question { id = 2, answer = "B", course_session_id = 5 });
+            Assert.Equal(5L, new System.Data.SQLite.SQLiteCommand("SELECT course_session_id FROM question_attempts", cnn).ExecuteScalar());
+        }
+
+        [Fact]
         public void theoryAnswerCountsAsAttemptedAndScoresAverageOverAllQuestions()
         {
             var graded = new TheoryQuestion { id = 1, providedAnswer = "Photosynthesis", score_percent = 80 };

@@ -92,7 +92,7 @@ namespace DalveRix.Util.DB
         {
             // course_id falls back to 0 when the exam has no course, and such rows are later
             // skipped by the course aggregation's course_id > 0 filter. course_session_id prefers
-            // the exam's courseYear and otherwise uses the question's own session id. The two
+            // the question's own session id and otherwise uses the exam's courseYear. The two
             // booleans are stored as 1/0 so the aggregations can SUM them.
             var query = new
             {
@@ -102,7 +102,7 @@ namespace DalveRix.Util.DB
                 exam_content_id = examContentId,
                 course_id = exam.course?.id ?? 0,
                 course_code = exam.course?.course_code,
-                course_session_id = exam.courseYear?.id ?? question.course_session_id,
+                course_session_id = exam.getSourceSessionId(question),
                 question_id = question.id,
                 question_no = question.question_no,
                 topic_id = question.topicId,
