@@ -50,10 +50,28 @@ namespace DalveRix.Util.DB
         /// </summary>
         public static void create(ExamResult examResult, ExamSession fullSession)
         {
-            // Read once so the summary, course, attempt and review rows all carry the same user id
-            // even if the active user changes mid-save.
-            string localUserId = ActiveUserService.getInstance().activeLocalUserId;
+            using (var cnn = new SQLiteConnection(DBCreator.getDbConnectionString()))
+            {
+                cnn.Open();
+                // Read once so the summary, course, attempt and review rows all carry the same
+                // user id even if the active user changes mid-save.
+                create(cnn, ActiveUserService.getInstance().activeLocalUserId, examResult, fullSession);
+            }
 
+            // Posted only after the connection is closed and the commit has succeeded; if any step
+            // above throws, no event is sent.
+            MyEventBus.post(
+                new EventMessage(13, null)
+                );
+
+        }
+
+        /// <summary>
+        /// Same as create(), on the caller's open connection and for the given local user; it posts
+        /// no event.
+        /// </summary>
+        public static void create(SQLiteConnection cnn, string localUserId, ExamResult examResult, ExamSession fullSession)
+        {
             // Booleans are stored as 1/0 integers; fromReader turns them back by comparing with 1.
             var fillObject = new
             {
@@ -78,65 +96,54 @@ namespace DalveRix.Util.DB
 
             string insertQuery = DBHelper.prepareInsertQuery(TABLE, fillObject, fillable);
 
-            using (var cnn = new SQLiteConnection(DBCreator.getDbConnectionString()))
+            using (var txn = cnn.BeginTransaction())
             {
-                cnn.Open();
-                using (var txn = cnn.BeginTransaction())
+                using (var command = new SQLiteCommand(cnn))
                 {
-                    using (var command = new SQLiteCommand(cnn))
+                    // Insert into exam_results
+                    command.CommandText = insertQuery;
+                    // Binding the command to the transaction makes the insert part of it
+                    // rather than autocommitting.
+                    command.Transaction = txn;
+                    command.Prepare();
+                    DBHelper.fillParams(command, fillObject, fillable);
+                    command.ExecuteNonQuery();
+
+                    // Fetch last inserted id
+                    command.CommandText = "SELECT last_insert_rowid()";
+                    // last_insert_rowid is per connection, so this must run on the same
+                    // connection straight after the insert. The id is needed as the foreign
+                    // key for the child rows below.
+                    examResult.id = Convert.ToInt32(command.ExecuteScalar());
+
+                    // Save course-level results and question attempts
+                    if (fullSession?.examsList != null)
                     {
-                        // Insert into exam_results
-                        command.CommandText = insertQuery;
-                        // Binding the command to the transaction makes the insert part of it
-                        // rather than autocommitting.
-                        command.Transaction = txn;
-                        command.Prepare();
-                        DBHelper.fillParams(command, fillObject, fillable);
-                        command.ExecuteNonQuery();
-
-                        // Fetch last inserted id
-                        command.CommandText = "SELECT last_insert_rowid()";
-                        // last_insert_rowid is per connection, so this must run on the same
-                        // connection straight after the insert. The id is needed as the foreign
-                        // key for the child rows below.
-                        examResult.id = Convert.ToInt32(command.ExecuteScalar());
-
-                        // Save course-level results and question attempts
-                        if (fullSession?.examsList != null)
+                        // When fullSession or its examsList is null, only the summary row is
+                        // written.
+                        foreach (var exam in fullSession.examsList)
                         {
-                            // When fullSession or its examsList is null, only the summary row is
-                            // written.
-                            foreach (var exam in fullSession.examsList)
-                            {
-                                // The course row is inserted first because its id links each
-                                // question attempt to its course.
-                                int courseResultId = ExamCourseResultRepository.create(cnn, txn, examResult.id, localUserId, exam);
+                            // The course row is inserted first because its id links each
+                            // question attempt to its course.
+                            int courseResultId = ExamCourseResultRepository.create(cnn, txn, examResult.id, localUserId, exam);
 
-                                if (exam.questionsList != null)
+                            if (exam.questionsList != null)
+                            {
+                                foreach (var question in exam.questionsList)
                                 {
-                                    foreach (var question in exam.questionsList)
-                                    {
-                                        QuestionAttemptRepository.create(cnn, txn, examResult.id, courseResultId, localUserId, fullSession.examContentId, exam, question);
-                                        MistakeReviewItemRepository.record(cnn, txn, localUserId, fullSession.examContentId, exam, question);
-                                    }
+                                    QuestionAttemptRepository.create(cnn, txn, examResult.id, courseResultId, localUserId, fullSession.examContentId, exam, question);
+                                    MistakeReviewItemRepository.record(cnn, txn, localUserId, fullSession.examContentId, exam, question);
                                 }
                             }
                         }
-
-                        // Committing here, after every child insert, is what makes the save
-                        // all-or-nothing. Disposing an uncommitted SQLiteTransaction rolls it
-                        // back.
-                        txn.Commit();
                     }
+
+                    // Committing here, after every child insert, is what makes the save
+                    // all-or-nothing. Disposing an uncommitted SQLiteTransaction rolls it
+                    // back.
+                    txn.Commit();
                 }
             }
-
-            // Posted only after the connection is closed and the commit has succeeded; if any step
-            // above throws, no event is sent.
-            MyEventBus.post(
-                new EventMessage(13, null)
-                );
-
         }
 
         public static List<ExamResult> allForActiveUser()
@@ -146,36 +153,43 @@ namespace DalveRix.Util.DB
 
         /// <summary>
         /// Returns up to the 200 newest results for the user, each with its examsList filled from
-        /// exam_course_results. That takes one extra query and connection per result.
+        /// exam_course_results. That takes one extra query per result.
         /// </summary>
         public static List<ExamResult> allForUser(string localUserId)
+        {
+            using (var connection = new SQLiteConnection(DBCreator.getDbConnectionString()))
+            {
+                connection.Open();
+                return allForUser(connection, localUserId);
+            }
+        }
+
+        /// <summary>
+        /// Same as allForUser(), on the caller's open connection.
+        /// </summary>
+        public static List<ExamResult> allForUser(SQLiteConnection connection, string localUserId)
         {
             // ORDER BY id DESC puts the newest first, since AUTOINCREMENT ids grow with each
             // insert.
             string sqlQuery = "SELECT * FROM exam_results WHERE local_user_id = @local_user_id ORDER BY id DESC LIMIT 200";
             var list = new List<ExamResult>();
 
-            using (var connection = new SQLiteConnection(DBCreator.getDbConnectionString()))
+            SQLiteCommand command = new SQLiteCommand(sqlQuery, connection);
+            command.Parameters.AddWithValue("@local_user_id", localUserId);
+
+            SQLiteDataReader reader = command.ExecuteReader();
+
+            while (reader.Read())
             {
-                connection.Open();
-                SQLiteCommand command = new SQLiteCommand(sqlQuery, connection);
-                command.Parameters.AddWithValue("@local_user_id", localUserId);
-
-                SQLiteDataReader reader = command.ExecuteReader();
-
-                while (reader.Read())
-                {
-                    list.Add(fromReader(reader));
-                }
-                connection.Close();
+                list.Add(fromReader(reader));
             }
+            reader.Close();
 
             // Populate exam course results for each ExamResult
             foreach (var er in list)
             {
-                // Runs after the reader's connection is closed; getExamsForResult opens its own
-                // connection.
-                er.examsList = ExamCourseResultRepository.getExamsForResult(er.id);
+                // Runs after the reader is closed, on the same connection.
+                er.examsList = ExamCourseResultRepository.getExamsForResult(connection, er.id);
             }
 
             return list;
@@ -476,33 +490,41 @@ namespace DalveRix.Util.DB
         /// </summary>
         public static List<Exams> getExamsForResult(int examResultId)
         {
-            string sqlQuery = "SELECT * FROM exam_course_results WHERE exam_result_id = @exam_result_id ORDER BY id";
-            var list = new List<Exams>();
-
             using (var connection = new SQLiteConnection(DBCreator.getDbConnectionString()))
             {
                 connection.Open();
-                SQLiteCommand command = new SQLiteCommand(sqlQuery, connection);
-                command.Parameters.AddWithValue("@exam_result_id", examResultId);
-
-                SQLiteDataReader reader = command.ExecuteReader();
-
-                while (reader.Read())
-                {
-                    var exam = new Exams
-                    {
-                        course = new Course { id = Convert.ToInt32(reader["course_id"]), course_code = reader["course_code"] as string },
-                        courseYear = new CourseYear { id = Convert.ToInt32(reader["course_session_id"]) },
-                        selectedNumOfQuestion = Convert.ToInt32(reader["selected_num_of_question"]),
-                        scoreCount = Convert.ToInt32(reader["score_count"]),
-                        scorePercent = (float)Convert.ToDouble(reader["score_percent"]),
-                        totalAttempted = Convert.ToInt32(reader["total_attempted"]),
-                        totalVisited = Convert.ToInt32(reader["total_visited"])
-                    };
-                    list.Add(exam);
-                }
-                connection.Close();
+                return getExamsForResult(connection, examResultId);
             }
+        }
+
+        /// <summary>
+        /// Same as getExamsForResult(), on the caller's open connection.
+        /// </summary>
+        public static List<Exams> getExamsForResult(SQLiteConnection connection, int examResultId)
+        {
+            string sqlQuery = "SELECT * FROM exam_course_results WHERE exam_result_id = @exam_result_id ORDER BY id";
+            var list = new List<Exams>();
+
+            SQLiteCommand command = new SQLiteCommand(sqlQuery, connection);
+            command.Parameters.AddWithValue("@exam_result_id", examResultId);
+
+            SQLiteDataReader reader = command.ExecuteReader();
+
+            while (reader.Read())
+            {
+                var exam = new Exams
+                {
+                    course = new Course { id = Convert.ToInt32(reader["course_id"]), course_code = reader["course_code"] as string },
+                    courseYear = new CourseYear { id = Convert.ToInt32(reader["course_session_id"]) },
+                    selectedNumOfQuestion = Convert.ToInt32(reader["selected_num_of_question"]),
+                    scoreCount = Convert.ToInt32(reader["score_count"]),
+                    scorePercent = (float)Convert.ToDouble(reader["score_percent"]),
+                    totalAttempted = Convert.ToInt32(reader["total_attempted"]),
+                    totalVisited = Convert.ToInt32(reader["total_visited"])
+                };
+                list.Add(exam);
+            }
+            reader.Close();
             return list;
         }
 
