@@ -99,6 +99,19 @@ namespace DalveRix.Tests.Exam
         }
 
         [Fact]
+        public void savedWaecResultReadsBackWithItsContentNameAndTheCodeAsSubjectName()
+        {
+            using var cnn = openDb(DalveRix.Util.DB.ExamResultRepository.CREATE_TABLE, DalveRix.Util.DB.ExamCourseResultRepository.CREATE_TABLE,
+                DalveRix.Util.DB.QuestionAttemptRepository.CREATE_TABLE, DalveRix.Util.DB.MistakeReviewItemRepository.CREATE_TABLE);
+            var session = answeredExam();
+            session.processResult();
+            DalveRix.Util.DB.ExamResultRepository.create(cnn, "ada", ExamResult.generate(session), session);
+            var saved = Assert.Single(DalveRix.Util.DB.ExamResultRepository.allForUser(cnn, "ada"));
+            Assert.Equal(ExamSession.CONTENT_MODE_WAEC, saved.activeContent);
+            Assert.Equal("ENG", saved.examsList[0].course.course_title);
+        }
+
+        [Fact]
         public void theoryAnswerCountsAsAttemptedAndScoresAverageOverAllQuestions()
         {
             var graded = new TheoryQuestion { id = 1, providedAnswer = "Photosynthesis", score_percent = 80 };

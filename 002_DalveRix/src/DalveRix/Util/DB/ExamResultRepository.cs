@@ -224,6 +224,8 @@ namespace DalveRix.Util.DB
                 totalScorePercent = (float)Convert.ToDouble(reader["total_score_percent"]),
                 created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss"),
             };
+            // The content name is not stored; it is derived back from exam_content_id.
+            examResult.activeContent = ExamSession.activeContentFor(examResult.examContentId);
             var uploadedAt = reader["uploaded_at"];
             // A NULL uploaded_at stays null, so callers can tell results that were never uploaded.
             examResult.uploaded_at = uploadedAt == DBNull.Value ? null : uploadedAt.ToString();
@@ -485,8 +487,9 @@ namespace DalveRix.Util.DB
 
         /// <summary>
         /// Rebuilds Exams objects in insert order, which matches the order of examsList at save
-        /// time. Course and CourseYear are filled only with the stored ids and code; their other
-        /// fields and the questions are left unset.
+        /// time. Course and CourseYear are filled only with the stored ids and code; no title is
+        /// kept, so the code stands as the course title. Their other fields and the questions are
+        /// left unset.
         /// </summary>
         public static List<Exams> getExamsForResult(int examResultId)
         {
@@ -514,7 +517,7 @@ namespace DalveRix.Util.DB
             {
                 var exam = new Exams
                 {
-                    course = new Course { id = Convert.ToInt32(reader["course_id"]), course_code = reader["course_code"] as string },
+                    course = new Course { id = Convert.ToInt32(reader["course_id"]), course_code = reader["course_code"] as string, course_title = reader["course_code"] as string },
                     courseYear = new CourseYear { id = Convert.ToInt32(reader["course_session_id"]) },
                     selectedNumOfQuestion = Convert.ToInt32(reader["selected_num_of_question"]),
                     scoreCount = Convert.ToInt32(reader["score_count"]),

@@ -64,19 +64,33 @@ namespace MireLio.Model.Exam
             examContentId = examContentIdFor(activeContent);
         }
 
+        private static readonly Dictionary<string, int> examContentIds = new Dictionary<string, int>
+        {
+            { CONTENT_MODE_WAEC, 3 },
+            { CONTENT_MODE_BECE, 4 },
+            { CONTENT_MODE_NCEE, 2 },
+            { CONTENT_MODE_JAMB_LITERATURE, 5 }
+        };
+
         /// <summary>
         /// Maps known content names to fixed ids; any other name, including null, maps to 1.
         /// </summary>
         public static int examContentIdFor(string activeContent)
         {
-            switch (activeContent)
+            return activeContent != null && examContentIds.TryGetValue(activeContent, out int id) ? id : 1;
+        }
+
+        /// <summary>
+        /// The inverse of examContentIdFor: the content name of a saved id; 1 or any other id reads
+        /// as JAMB.
+        /// </summary>
+        public static string activeContentFor(int examContentId)
+        {
+            foreach (var pair in examContentIds)
             {
-                case CONTENT_MODE_WAEC: return 3;
-                case CONTENT_MODE_BECE: return 4;
-                case CONTENT_MODE_NCEE: return 2;
-                case CONTENT_MODE_JAMB_LITERATURE: return 5;
-                default: return 1;
+                if (pair.Value == examContentId) return pair.Key;
             }
+            return CONTENT_MODE_JAMB;
         }
 
         public static string displayLabelFor(string activeContent)
