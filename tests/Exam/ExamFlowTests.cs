@@ -89,6 +89,29 @@ namespace DalveRix.Tests.Exam
         }
 
         [Fact]
+        public void mixedSessionAttemptIsSavedUnderTheQuestionsOwnSession()
+        {
+            using var cnn = openDb(DalveRix.Util.DB.QuestionAttemptRepository.CREATE_TABLE);
+            var own = new CourseYear { id = 5 };
+            var exam = new Exams { course = new Course { id = 7 }, courseYear = new CourseYear { id = 0 }, sourceSessions = new Dictionary<int, CourseYear> { { 5, own } } };
+            DalveRix.Util.DB.QuestionAttemptRepository.create(cnn, null, 1, 1, "ada", 3, exam, new Question { id = 2, answer = "B", course_session_id = 5 });
+            Assert.Equal(5L, new System.Data.SQLite.SQLiteCommand("SELECT course_session_id FROM question_attempts", cnn).ExecuteScalar());
+        }
+
+        [Fact]
+        public void savedWaecResultReadsBackWithItsContentNameAndTheCodeAsSubjectName()
+        {
+            using var cnn = openDb(DalveRix.Util.DB.ExamResultRepository.CREATE_TABLE, DalveRix.Util.DB.ExamCourseResultRepository.CREATE_TABLE,
+                DalveRix.Util.DB.QuestionAttemptRepository.CREATE_TABLE, DalveRix.Util.DB.MistakeReviewItemRepository.CREATE_TABLE);
+            var session = answeredExam();
+            session.processResult();
+            DalveRix.Util.DB.ExamResultRepository.create(cnn, "ada", ExamResult.generate(session), session);
+            var saved = Assert.Single(DalveRix.Util.DB.ExamResultRepository.allForUser(cnn, "ada"));
+            Assert.Equal(ExamSession.CONTENT_MODE_WAEC, saved.activeContent);
+            Assert.Equal("ENG", saved.examsList[0].course.course_title);
+        }
+
+        [Fact]
         public void theoryAnswerCountsAsAttemptedAndScoresAverageOverAllQuestions()
         {
             var graded = new TheoryQuestion { id = 1, providedAnswer = "Photosynthesis", score_percent = 80 };
