@@ -151,20 +151,13 @@ namespace DalveRix.Views.Pages
         }
 
         /// <summary>
-        /// A non-blank activeContent on the dto wins. Otherwise a few content ids map to fixed
-        /// names, and any other id falls back to the default name.
+        /// A non-blank activeContent on the dto wins. Otherwise the content id maps back to its
+        /// name (ExamSession.activeContentFor), and any other id falls back to the default name.
         /// </summary>
         private static string resolveActiveContent(RetakeExamDto value)
         {
             if (!string.IsNullOrWhiteSpace(value.activeContent)) { return value.activeContent; }
-            switch (value.examContentId)
-            {
-                case 3: return "WAEC";
-                case 4: return "BECE";
-                case 2: return "NCEE";
-                case 5: return "JAMB Literature";
-                default: return "JAMB";
-            }
+            return ExamSession.activeContentFor(value.examContentId);
         }
 
         private void Page_Unloaded(object sender, RoutedEventArgs e) { MyEventBus.unSubscribe(eventHandler); }
