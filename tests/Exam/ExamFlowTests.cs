@@ -42,13 +42,19 @@ namespace DalveRix.Tests.Exam
             Assert.Equal(ExamSession.MODE_REVIEW, result.mode);
             Assert.True(result.showResult && result.canViewResult());
 
-            using var cnn = openDb(DalveRix.Util.DB.ExamCourseResultRepository.CREATE_TABLE, DalveRix.Util.DB.QuestionAttemptRepository.CREATE_TABLE);
-            var exam = session.examsList[0];
-            int courseResultId = DalveRix.Util.DB.ExamCourseResultRepository.create(cnn, null, 1, "ada", exam);
-            exam.questionsList.ForEach(q => DalveRix.Util.DB.QuestionAttemptRepository.create(cnn, null, 1, courseResultId, "ada", 3, exam, q));
-            using var saved = new System.Data.SQLite.SQLiteCommand("SELECT c.score_count, c.total_attempted, SUM(a.is_attempted), SUM(a.is_correct) FROM exam_course_results c JOIN question_attempts a ON a.exam_course_result_id = c.id", cnn).ExecuteReader();
-            Assert.True(saved.Read());
-            Assert.Equal((1, 2, 2, 1), (saved.GetInt32(0), saved.GetInt32(1), saved.GetInt32(2), saved.GetInt32(3)));
+            using var cnn = openDb(DalveRix.Util.DB.ExamResultRepository.CREATE_TABLE, DalveRix.Util.DB.ExamCourseResultRepository.CREATE_TABLE,
+                DalveRix.Util.DB.QuestionAttemptRepository.CREATE_TABLE, DalveRix.Util.DB.MistakeReviewItemRepository.CREATE_TABLE);
+            DalveRix.Util.DB.ExamResultRepository.create(cnn, "ada", result, session);
+            using (var saved = new System.Data.SQLite.SQLiteCommand("SELECT c.score_count, c.total_attempted, SUM(a.is_attempted), SUM(a.is_correct) FROM exam_course_results c JOIN question_attempts a ON a.exam_course_result_id = c.id", cnn).ExecuteReader())
+            {
+                Assert.True(saved.Read());
+                Assert.Equal((1, 2, 2, 1), (saved.GetInt32(0), saved.GetInt32(1), saved.GetInt32(2), saved.GetInt32(3)));
+            }
+
+            // Saved Results reads the WAEC result back under its content name, the code standing as the subject name.
+            var back = Assert.Single(DalveRix.Util.DB.ExamResultRepository.allForUser(cnn, "ada"));
+            Assert.Equal(ExamSession.CONTENT_MODE_WAEC, back.activeContent);
+            Assert.Equal("ENG", back.examsList[0].course.course_title);
         }
 
         static System.Data.SQLite.SQLiteConnection openDb(params string[] tables)
@@ -96,19 +102,6 @@ namespace DalveRix.Tests.Exam
             var exam = new Exams { course = new Course { id = 7 }, courseYear = new CourseYear { id = 0 }, sourceSessions = new Dictionary<int, CourseYear> { { 5, own } } };
             DalveRix.Util.DB.QuestionAttemptRepository.create(cnn, null, 1, 1, "ada", 3, exam, new Question { id = 2, answer = "B", course_session_id = 5 });
             Assert.Equal(5L, new System.Data.SQLite.SQLiteCommand("SELECT course_session_id FROM question_attempts", cnn).ExecuteScalar());
-        }
-
-        [Fact]
-        public void savedWaecResultReadsBackWithItsContentNameAndTheCodeAsSubjectName()
-        {
-            using var cnn = openDb(DalveRix.Util.DB.ExamResultRepository.CREATE_TABLE, DalveRix.Util.DB.ExamCourseResultRepository.CREATE_TABLE,
-                DalveRix.Util.DB.QuestionAttemptRepository.CREATE_TABLE, DalveRix.Util.DB.MistakeReviewItemRepository.CREATE_TABLE);
-            var session = answeredExam();
-            session.processResult();
-            DalveRix.Util.DB.ExamResultRepository.create(cnn, "ada", ExamResult.generate(session), session);
-            var saved = Assert.Single(DalveRix.Util.DB.ExamResultRepository.allForUser(cnn, "ada"));
-            Assert.Equal(ExamSession.CONTENT_MODE_WAEC, saved.activeContent);
-            Assert.Equal("ENG", saved.examsList[0].course.course_title);
         }
 
         [Fact]
