@@ -67,13 +67,11 @@ def main():
     main_folder = os.path.join(ASSETS, "Content", "main")
     pkg, ec = src["package"], src["package"]["exam_content"]
 
-    def ship(course, ec_id, preloaded=False):
-        """Writes one course's files to Assets and the stand-in's folder; returns its bundled and served entries.
-        A preloaded course (exam contents 1 and 5) is listed by courses_<id>.json, not by its own course file."""
+    def ship(course, ec_id):
+        """Writes one course's files to Assets and the stand-in's folder; returns its bundled and served entries."""
         files = course_files(course)
         for name, text in files.items():
-            if not (preloaded and name == f"questions/course_{course['id']}.json"):
-                write(os.path.join(main_folder, name), text)
+            write(os.path.join(main_folder, name), text)
         archive = zipped(files)
         os.makedirs(SERVER, exist_ok=True)
         with open(os.path.join(SERVER, f"course_{course['id']}.zip"), "wb") as f:
@@ -91,8 +89,8 @@ def main():
                 dict(status, course_sessions=[{"id": s["id"], "session": s["session"]} for s in course["sessions"]]))
 
     def entries(courses, ec_id, preloaded=False):
-        shipped = [ship(c, ec_id, preloaded) for c in courses]
-        if preloaded:
+        shipped = [ship(c, ec_id) for c in courses]
+        if preloaded:  # exam contents 1 and 5 list their courses from courses_<id>.json
             write(os.path.join(main_folder, f"questions/courses_{ec_id}.json"), encrypt(
                 [{k: c[k] for k in ("id", "course_code", "course_title", "syllabus") if k in c} for c in courses]))
         return [b for b, _ in shipped], [s for _, s in shipped]

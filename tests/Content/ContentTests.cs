@@ -52,6 +52,6 @@ public class ContentTests
         var shipped = Path.Combine(ShippedAssets.folder, "Content", "main");
         Assert.True(CoursesDownloadController.hasCourseFiles(7, dest, shipped));
         Assert.True(CoursesDownloadController.hasCourseFiles(1, dest, shipped));
-        Assert.False(CoursesDownloadController.hasCourseFiles(335, dest, shipped));
+        Assert.False(CoursesDownloadController.hasCourseFiles(99, dest, shipped));
     }
 }
