@@ -489,19 +489,7 @@ namespace DalveRix.Util.DB
         /// Rebuilds Exams objects in insert order, which matches the order of examsList at save
         /// time. Course and CourseYear are filled only with the stored ids and code; no title is
         /// kept, so the code stands as the course title. Their other fields and the questions are
-        /// left unset.
-        /// </summary>
-        public static List<Exams> getExamsForResult(int examResultId)
-        {
-            using (var connection = new SQLiteConnection(DBCreator.getDbConnectionString()))
-            {
-                connection.Open();
-                return getExamsForResult(connection, examResultId);
-            }
-        }
-
-        /// <summary>
-        /// Same as getExamsForResult(), on the caller's open connection.
+        /// left unset. Runs on the caller's open connection.
         /// </summary>
         public static List<Exams> getExamsForResult(SQLiteConnection connection, int examResultId)
         {
