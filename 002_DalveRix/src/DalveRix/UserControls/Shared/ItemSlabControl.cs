@@ -83,7 +83,11 @@ namespace DalveRix.UserControls.Shared
 
             // Only react to theme changes while this slab is part of the
             // visual tree, and detach on Unloaded.
-            Loaded += (s, e) => ThemeService.ThemeChanged += recomputeThemeColors;
+            Loaded += (s, e) =>
+            {
+                ThemeService.ThemeChanged += recomputeThemeColors;
+                recomputeThemeColors();
+            };
             Unloaded += (s, e) => ThemeService.ThemeChanged -= recomputeThemeColors;
         }
 
@@ -219,10 +223,10 @@ namespace DalveRix.UserControls.Shared
             {
                 return candidate;
             }
-            // Pushes toward black on a light background (luminance over 0.5), otherwise toward
-            // white, in 5% steps. The first step meeting the ratio wins, and step 20 is the pure
+            // Pushes toward whichever of black or white contrasts more with the background, in 5%
+            // steps. The first step meeting the ratio wins, and step 20 is the pure
             // extreme.
-            Color extreme = relativeLuminance(background) > 0.5 ? Colors.Black : Colors.White;
+            Color extreme = contrastRatio(Colors.Black, background) >= contrastRatio(Colors.White, background) ? Colors.Black : Colors.White;
             for (int i = 1; i <= 20; i++)
             {
                 double amount = i / 20.0;
