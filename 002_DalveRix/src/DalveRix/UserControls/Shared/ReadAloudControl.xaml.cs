@@ -105,6 +105,7 @@ namespace DalveRix.UserControls.Shared
                 Helpers.log("ReadAloudControl: speech engine unavailable: " + ex.Message, false);
                 // Clearing synth means a half-built engine is never reused; render then shows the
                 // unavailable tooltip.
+                try { synth?.Dispose(); } catch { }
                 synth = null;
                 available = false;
                 render();
