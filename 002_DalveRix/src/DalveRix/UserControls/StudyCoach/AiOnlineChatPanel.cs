@@ -307,6 +307,8 @@ namespace DalveRix.UserControls.StudyCoach
                 else if (ex.kind == AiApiErrorKind.RateLimit || ex.kind == AiApiErrorKind.Authentication ||
                          ex.kind == AiApiErrorKind.Permission || ex.kind == AiApiErrorKind.NotFound)
                 {
+                    foreach (AiMessageRow old in rows.Where(r => r.message.isPending).ToList()) rows.Remove(old);
+                    pendingPrompt = null; txtInput.Text = prompt; txtInput.CaretIndex = prompt.Length;
                     setError(ex.message());
                 }
                 else
