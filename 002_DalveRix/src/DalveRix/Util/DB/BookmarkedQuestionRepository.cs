@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Globalization;
 using MireLio.Model;
 using MireLio.Model.Exam;
 using MireLio.Util;
@@ -127,14 +128,15 @@ namespace DalveRix.Util.DB
             using (var cnn = new SQLiteConnection(DBCreator.getDbConnectionString()))
             {
                 cnn.Open();
-                var cmd = new SQLiteCommand(sql, cnn);
-                cmd.Parameters.AddWithValue("@local_user_id", localUserId);
-                cmd.Parameters.AddWithValue("@exam_content_id", examContentId);
+                using (var cmd = new SQLiteCommand(sql, cnn))
+                {
+                    cmd.Parameters.AddWithValue("@local_user_id", localUserId);
+                    cmd.Parameters.AddWithValue("@exam_content_id", examContentId);
 
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                    using (SQLiteDataReader reader = cmd.ExecuteReader())
                 while (reader.Read())
                 {
-                    // exam_content_id alone maps NULL to 0. created_at is read as a string.
+                    // exam_content_id alone maps NULL to 0. created_at keeps its stored layout.
                     results.Add(new BookmarkedQuestion
                     {
                         id = Convert.ToInt32(reader["id"]),
@@ -150,8 +152,9 @@ namespace DalveRix.Util.DB
                         topic_id = Convert.ToInt32(reader["topic_id"]),
                         topic = reader["topic"] as string,
                         session = reader["session"] as string,
-                        created_at = reader["created_at"] as string
+                        created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
                     });
+                }
                 }
                 cnn.Close();
             }
