@@ -11,6 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using MireLio.Model;
 using MireLio.Model.Exam;
@@ -62,7 +63,7 @@ namespace DalveRix.Util.DB
         /// comparisons in the due queries line up.
         /// </summary>
         private static string nowUtc() =>
-            DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
+            DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 
         /// <summary>
         /// Due date for a ladder step, counted from now in UTC. index must be 0 to
@@ -70,7 +71,13 @@ namespace DalveRix.Util.DB
         /// gives now plus 7 days.
         /// </summary>
         private static string dueDateForIndex(int index) =>
-            DateTime.UtcNow.AddDays(REVIEW_INTERVALS_IN_DAYS[index]).ToString("yyyy-MM-dd HH:mm:ss");
+            DateTime.UtcNow.AddDays(REVIEW_INTERVALS_IN_DAYS[index]).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// Returns a DATETIME column value as text in the same layout as nowUtc.
+        /// </summary>
+        private static string readDateText(object value) =>
+            value is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : value as string;
 
         /// <summary>
         /// Records the outcome of an answered question. Unanswered questions are skipped.
@@ -310,13 +317,17 @@ namespace DalveRix.Util.DB
             using (var cnn = new SQLiteConnection(getDbConnectionString()))
             {
                 cnn.Open();
-                var command = new SQLiteCommand(sql, cnn);
-                command.Parameters.AddWithValue("@local_user_id", localUserId);
-                command.Parameters.AddWithValue("@exam_content_id", activeExamContentId());
-                SQLiteDataReader reader = command.ExecuteReader();
-                while (reader.Read())
+                using (var command = new SQLiteCommand(sql, cnn))
                 {
-                    list.Add(fromReader(reader));
+                    command.Parameters.AddWithValue("@local_user_id", localUserId);
+                    command.Parameters.AddWithValue("@exam_content_id", activeExamContentId());
+                    using (SQLiteDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            list.Add(fromReader(reader));
+                        }
+                    }
                 }
                 cnn.Close();
             }
@@ -343,9 +354,9 @@ namespace DalveRix.Util.DB
                 topic_id = Convert.ToInt32(reader["topic_id"]),
                 interval_index = Convert.ToInt32(reader["interval_index"]),
                 missed_count = Convert.ToInt32(reader["missed_count"]),
-                next_review_date = reader["next_review_date"] as string,
+                next_review_date = readDateText(reader["next_review_date"]),
                 last_outcome = reader["last_outcome"] as string,
-                created_at = reader["created_at"] as string,
+                created_at = readDateText(reader["created_at"]),
             };
         }
 
