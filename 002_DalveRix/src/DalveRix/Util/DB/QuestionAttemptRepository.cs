@@ -152,10 +152,11 @@ namespace DalveRix.Util.DB
             using (var cnn = new SQLiteConnection(DBCreator.getDbConnectionString()))
             {
                 cnn.Open();
-                var cmd = new SQLiteCommand(sql, cnn);
+                using (var cmd = new SQLiteCommand(sql, cnn))
+                {
                 cmd.Parameters.AddWithValue("@exam_result_id", examResultId);
                 cmd.Parameters.AddWithValue("@course_id", courseId);
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
                 while (reader.Read())
                 {
                     // exam_content_id is the one numeric column whose NULL is mapped to 0 here.
@@ -180,6 +181,7 @@ namespace DalveRix.Util.DB
                         time_spent = Convert.ToInt32(reader["time_spent"]),
                         created_at = reader["created_at"] as string
                     });
+                }
                 }
             }
             return list;
@@ -227,7 +229,8 @@ namespace DalveRix.Util.DB
             using (var cnn = new SQLiteConnection(DBCreator.getDbConnectionString()))
             {
                 cnn.Open();
-                var cmd = new SQLiteCommand(sql, cnn);
+                using (var cmd = new SQLiteCommand(sql, cnn))
+                {
                 cmd.Parameters.AddWithValue("@local_user_id", localUserId);
                 // Looked up on every call, so the result follows the currently active product.
                 cmd.Parameters.AddWithValue("@exam_content_id", activeExamContentId());
@@ -235,7 +238,7 @@ namespace DalveRix.Util.DB
                 {
                     bindExtraParams(cmd);
                 }
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
                 while (reader.Read())
                 {
                     // Each group has at least one row, so the SUMs are never NULL. For example,
@@ -248,6 +251,7 @@ namespace DalveRix.Util.DB
                         numOfAttempts = Convert.ToInt32(reader["num_attempts"]),
                         numOfCorrectAttempts = Convert.ToInt32(reader["num_correct"])
                     });
+                }
                 }
                 cnn.Close();
             }
@@ -267,12 +271,13 @@ namespace DalveRix.Util.DB
             using (var cnn = new SQLiteConnection(DBCreator.getDbConnectionString()))
             {
                 cnn.Open();
-                var cmd = new SQLiteCommand(sql, cnn);
+                using (var cmd = new SQLiteCommand(sql, cnn))
+                {
                 cmd.Parameters.AddWithValue("@local_user_id", localUserId);
                 cmd.Parameters.AddWithValue("@exam_content_id", activeExamContentId());
                 cmd.Parameters.AddWithValue("@from", fromUtc.ToString("yyyy-MM-dd HH:mm:ss"));
                 cmd.Parameters.AddWithValue("@to", toUtc.ToString("yyyy-MM-dd HH:mm:ss"));
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
                 if (reader.Read())
                 {
                     // The DBNull checks turn an empty window into zeros. For example, no attempts
@@ -284,6 +289,7 @@ namespace DalveRix.Util.DB
                         totalCorrect = reader["num_correct"] == DBNull.Value ? 0 : Convert.ToInt32(reader["num_correct"]),
                         studyTimeMs = reader["total_time"] == DBNull.Value ? 0 : Convert.ToInt64(reader["total_time"])
                     };
+                }
                 }
                 cnn.Close();
             }
@@ -304,11 +310,12 @@ namespace DalveRix.Util.DB
             using (var cnn = new SQLiteConnection(DBCreator.getDbConnectionString()))
             {
                 cnn.Open();
-                var cmd = new SQLiteCommand(sql, cnn);
+                using (var cmd = new SQLiteCommand(sql, cnn))
+                {
                 cmd.Parameters.AddWithValue("@local_user_id", localUserId);
                 cmd.Parameters.AddWithValue("@exam_content_id", activeExamContentId());
                 cmd.Parameters.AddWithValue("@course_id", courseId);
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
                 while (reader.Read())
                 {
                     // lastAttemptAt is null when the column is NULL or when its text cannot be
@@ -320,6 +327,7 @@ namespace DalveRix.Util.DB
                         numOfCorrectAttempts = Convert.ToInt32(reader["num_correct"]),
                         lastAttemptAt = reader["last_attempt_at"] != DBNull.Value ? ParseDatabaseDate(reader["last_attempt_at"].ToString()) : null
                     });
+                }
                 }
                 cnn.Close();
             }
