@@ -36,8 +36,8 @@ namespace DalveRix.Views.Dialogs
             GenericResponse<Event> genericResponse = await retrieveEventData(tbEventCode.Text.ToString());
             if(!genericResponse.isSuccessful)
             {
-                // A caught exception yields no message, so the error line is cleared rather than
-                // filled.
+                // A caught exception yields its own message, which fills the error line; a missing
+                // message clears it.
                 tbError.Text = genericResponse.message ?? "";
             } else
             {
@@ -74,10 +74,10 @@ namespace DalveRix.Views.Dialogs
                     setBtnLoading(false);
                     return JsonConvert.DeserializeObject<GenericResponse<Event>>(responseString);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     setBtnLoading(false);
-                    return new GenericResponse<Event>(){isSuccessful = false};
+                    return new GenericResponse<Event>(){isSuccessful = false, message = ex.Message};
                 }
             }
         }
