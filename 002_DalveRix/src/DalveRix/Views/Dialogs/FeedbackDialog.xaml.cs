@@ -72,7 +72,8 @@ namespace DalveRix.Views.Dialogs
             // Keeps the success message visible briefly before setting DialogResult, which closes
             // the dialog.
             await Task.Delay(900);
-            DialogResult = true;
+            if (IsVisible)
+                DialogResult = true;
         }
 
         private void showStatus(string message)
