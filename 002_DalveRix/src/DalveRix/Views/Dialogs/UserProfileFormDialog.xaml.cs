@@ -111,8 +111,10 @@ namespace DalveRix.Views.Dialogs
                     cbCountry.Text = existingProfile.country;
                 }
 
-                // A null or empty stored type or gender leaves the defaults chosen above in place.
+                // A null or empty stored type leaves the default chosen above in place; a null or
+                // empty stored gender selects the blank gender item.
                 selectComboItem(cbType, existingProfile.type);
+                if (string.IsNullOrEmpty(existingProfile.gender)) cbGender.SelectedIndex = 0;
                 selectComboItem(cbGender, existingProfile.gender);
             }
         }
