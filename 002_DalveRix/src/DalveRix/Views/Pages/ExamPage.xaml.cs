@@ -158,6 +158,8 @@ namespace DalveRix.Views.Pages {
       // handler is still attached.
       QuestionPageCtrl.questionDisplayed -= onQuestionDisplayed;
       QuestionPageCtrl.questionDisplayed += onQuestionDisplayed;
+      MyEventBus.unSubscribe(handleEvent);
+      MyEventBus.subscribe(handleEvent);
       Focusable = true;
       Focus();
       Keyboard.Focus(this);
@@ -181,6 +183,7 @@ namespace DalveRix.Views.Pages {
       submitButton.IsEnabled = !submitting;
       if (submitting) {
         lbSubmitText.Text = "Submitting...";
+        AutomationProperties.SetName(submitButton, lbSubmitText.Text);
       } else {
         updateExamMode();
       }
@@ -249,6 +252,7 @@ namespace DalveRix.Views.Pages {
         submitIcon.Content = fa_paper_plane;
         lbSubmitText.Text = "Finish";
       }
+      AutomationProperties.SetName(submitButton, lbSubmitText.Text);
     }
 
     private void PreviousButton_Click(object sender, RoutedEventArgs e) {
