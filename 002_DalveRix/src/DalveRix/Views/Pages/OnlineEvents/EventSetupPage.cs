@@ -169,6 +169,10 @@ namespace DalveRix.Views.Pages.OnlineEvents
             try
             {
                 var list = await service.courses(body.value);
+                if (cbExamBody.SelectedItem != body)
+                {
+                    return;
+                }
                 courses = list.Select(CoursePick.fromJson).ToList();
                 courseList.ItemsSource = courses;
 
