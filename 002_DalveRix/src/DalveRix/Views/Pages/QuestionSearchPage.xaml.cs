@@ -33,6 +33,10 @@ namespace DalveRix.Views.Pages
         /// it after awaiting, so that stale results are dropped.
         /// </summary>
         private string currentQuery = "";
+        /// <summary>
+        /// Counts started searches; a search whose number is no longer the latest drops its results.
+        /// </summary>
+        private int searchGeneration;
 
         public QuestionSearchPage(string activeContent)
         {
@@ -114,6 +118,7 @@ namespace DalveRix.Views.Pages
                 return;
             }
             string requestedQuery = query;
+            int generation = ++searchGeneration;
             tbStatus.Text = "Fetching results...";
             showState(AsyncStateType.Loading, "Searching", compact: true);
             try
@@ -130,9 +135,9 @@ namespace DalveRix.Views.Pages
                     selectedCourse = null;
                 }
                 List<QuestionSearchResult> results = await Task.Run(() => searchService.search(requestedQuery, type, selectedCourse, 60));
-                // If the box changed while this search ran, these results are thrown away and the
-                // newer search fills the list.
-                if (requestedQuery != currentQuery)
+                // If the box changed or a newer search started while this search ran, these results
+                // are thrown away and the newer search fills the list.
+                if (requestedQuery != currentQuery || generation != searchGeneration)
                 {
                     return;
                 }
@@ -152,7 +157,7 @@ namespace DalveRix.Views.Pages
             {
                 // A failure from an outdated query is hidden for the same reason, so it cannot
                 // overwrite a newer search's display.
-                if (requestedQuery != currentQuery)
+                if (requestedQuery != currentQuery || generation != searchGeneration)
                 {
                     return;
                 }
