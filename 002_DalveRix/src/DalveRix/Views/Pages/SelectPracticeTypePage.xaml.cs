@@ -220,6 +220,12 @@ namespace DalveRix.Views.Pages
                 .Where(course => TheoryContentService.hasContent(reader, course))
                 .ToList();
 
+            if (courses.Count == 0)
+            {
+                showStatus("No subjects are available for this exam content.");
+                return;
+            }
+
             var courseList = new ObservableCollection<SummarySubject>(courses.Select(course => new SummarySubject
             {
                 id = course.id,
