@@ -164,6 +164,11 @@ namespace DalveRix.Views.Pages
             new ObservableCollection<ExamContentCardVM>();
 
         /// <summary>
+        /// Detaches the download item listeners of the tiles built in the last render.
+        /// </summary>
+        private readonly List<System.Action> tileDetachers = new List<System.Action>();
+
+        /// <summary>
         /// Event hooks are attached before the first render. After that, the controller's changed
         /// event re-runs the whole render.
         /// </summary>
@@ -269,6 +274,11 @@ namespace DalveRix.Views.Pages
             }
 
             // Cards are rebuilt from scratch, which also rebuilds the tiles of the expanded card.
+            foreach (var detach in tileDetachers)
+            {
+                detach();
+            }
+            tileDetachers.Clear();
             examContentCards.Clear();
             foreach (var examContent in examContents)
             {
@@ -370,6 +380,7 @@ namespace DalveRix.Views.Pages
                     }
                 };
                 item.PropertyChanged += handler;
+                tileDetachers.Add(() => item.PropertyChanged -= handler);
             }
 
             return tile;
