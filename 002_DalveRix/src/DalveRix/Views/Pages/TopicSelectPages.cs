@@ -103,8 +103,8 @@ namespace DalveRix.Views.Pages
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            // Only an exact 0 stops here; -1 (all ticked) passes.
-            if (getNumOfSelectedTopics() == 0)
+            // An exact 0, or an empty topic list, stops here; -1 (all ticked) passes otherwise.
+            if (getNumOfSelectedTopics() == 0 || topicList.Count == 0)
             {
                 showStatus("You must select at least one topic.");
                 return;
