@@ -92,7 +92,18 @@ namespace DalveRix.Views.Summary
             else if (liveContentFetcher != null)
             {
                 summaryContent.Text = "Loading...";
-                var html = await liveContentFetcher(currentSummarySubject);
+                string html;
+                try
+                {
+                    html = await liveContentFetcher(currentSummarySubject);
+                }
+                catch (Exception e)
+                {
+                    System.Console.WriteLine("Error: " + e.Message);
+                    if (ReferenceEquals(this.currentSummarySubject, currentSummarySubject))
+                        summaryContent.Text = "Could not load this page. Please try again.";
+                    return;
+                }
                 // If another subject was chosen while the fetch was awaited, this result is
                 // discarded so that it cannot replace the newer page.
                 if (!ReferenceEquals(this.currentSummarySubject, currentSummarySubject))
