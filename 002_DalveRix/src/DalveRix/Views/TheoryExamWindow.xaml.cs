@@ -193,7 +193,9 @@ namespace DalveRix.Views
             // The button is disabled during the await so that it cannot be clicked twice; the
             // callback shows or hides the grading indicator.
             btnSubmit.IsEnabled = false;
+            icQuestions.IsEnabled = false;
             var gradeResult = await EvaluateTheoryQuestionsService.run(questions, isLoading => tbLoading.Visibility = isLoading ? Visibility.Visible : Visibility.Collapsed);
+            icQuestions.IsEnabled = true;
             btnSubmit.IsEnabled = true;
 
             if (!gradeResult.isSuccessful)
