@@ -333,7 +333,7 @@ namespace MireLio
                 summarySubjectTitles.Add(new SummarySubject { title = course.course_code, id = course.id, data = course, content=course.syllabus });
             }
 
-            new SummarySubjectDisplayFrame(summarySubjectTitles, "WAEC Syllabus","").Show();
+            new SummarySubjectDisplayFrame(summarySubjectTitles, ExamSession.getModeFromActiveProduct() + " Syllabus","").Show();
 
         }
 
