@@ -954,6 +954,11 @@ namespace MireLio
 
         private void showTheoryQuestions(string title)
         {
+            if (Helpers.IsPageOpen<ExamPage>())
+            {
+                showStatus("There's an ongoing exam, you need to complete it before starting a new one");
+                return;
+            }
             // Both theory tiles open the same practice type page with both flags set to true.
             AppNavigationService.getInstance()?.navigateTo(new SelectPracticeTypePage(ExamSession.getModeFromActiveProduct(), true, true), true);
         }
