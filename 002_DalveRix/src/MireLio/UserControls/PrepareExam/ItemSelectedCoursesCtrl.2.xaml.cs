@@ -126,6 +126,7 @@ namespace MireLio.UserControls.PrepareExam
             }
 
             var questionCount = exam.courseYear.questions_count;
+            exam.totalNumOfQuestions = questionCount;
             numOfQuestionsList = CourseUtil.getQuestionNumSelectionsList(questionCount);
 
             if (numOfQuestionsList == null || numOfQuestionsList.Count == 0)
