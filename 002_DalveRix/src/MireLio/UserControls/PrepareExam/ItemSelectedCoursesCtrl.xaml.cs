@@ -159,6 +159,7 @@ namespace MireLio.UserControls.PrepareExam
             // The count options follow the session actually chosen, including the one drawn at
             // random.
             int finalNumOfQuestions = exam.courseYear.questions_count;
+            exam.totalNumOfQuestions = finalNumOfQuestions;
             numOfQuestionsList = CourseUtil.getQuestionNumSelectionsList(finalNumOfQuestions);
             if (numOfQuestionsList == null || numOfQuestionsList.Count == 0) return;
             comboNumOfQuestion.ItemsSource = numOfQuestionsList;
