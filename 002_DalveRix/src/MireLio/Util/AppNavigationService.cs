@@ -278,6 +278,14 @@ namespace MireLio.Util {
             // otherwise leaving the last page returns to the home view.
             if (fullBleedStack.Count > 1 && frame.CanGoBack) {
                 fullBleedStack.Pop();
+                // The layout is reapplied once the frame has finished the move, from the flag of
+                // the page now on top, or full layout when the stack is empty.
+                NavigatedEventHandler onBackNavigated = null;
+                onBackNavigated = (sender, e) => {
+                    frame.Navigated -= onBackNavigated;
+                    applyFullBleed(fullBleedStack.Count > 0 && fullBleedStack.Peek(), e.Content as Page);
+                };
+                frame.Navigated += onBackNavigated;
                 allowJournalNavigation = true;
                 try {
                     frame.GoBack();
@@ -286,9 +294,6 @@ namespace MireLio.Util {
                     // unblocked.
                     allowJournalNavigation = false;
                 }
-                // The layout is reapplied from the flag of the page now on top, or full layout
-                // when the stack is empty.
-                applyFullBleed(fullBleedStack.Count > 0 && fullBleedStack.Peek(), frame.Content as Page);
             } else {
                 goHome();
             }
