@@ -513,6 +513,23 @@ namespace MireLio.Util.Content
                 // they already had.
                 rollback(destination, backup, installed, backedUp);
 
+                // Previous files that could not be put back stay in the backup folder,
+                // which is then kept instead of being deleted below.
+                try
+                {
+                    if (backup != null && Directory.Exists(backup) &&
+                        Directory.EnumerateFiles(backup, "*", SearchOption.AllDirectories).Any())
+                    {
+                        Helpers.log("ContentArchiveInstaller.run: previous files kept in " + backup);
+                        backup = null;
+                    }
+                }
+                catch (Exception checkError)
+                {
+                    Helpers.log("ContentArchiveInstaller.run: backup folder kept: " + checkError.Message);
+                    backup = null;
+                }
+
                 // Rollback has already run at this point, so by the time the caller sees the
                 // failure the previous files are back as far as rollback managed.
                 Helpers.log("ContentArchiveInstaller.run failed: " + e.ToString());
