@@ -49,9 +49,11 @@ namespace MireLio.Util.Content
                 ? (string)settingsData.GetValue("last_content_update_check")
                 : "";
             if (string.IsNullOrEmpty(last)) return true;
-            // The value is written with ToString and read back with DateTime.Parse. For example, a
+            // The value is written with ToString and read back with DateTime.TryParse. For example, a
             // check recorded at noon allows the next one only after noon seven days later.
-            return DateTime.Now > DateTime.Parse(last).AddDays(CHECK_INTERVAL_DAYS);
+            DateTime lastTime;
+            if (!DateTime.TryParse(last, out lastTime)) return true;
+            return DateTime.Now > lastTime.AddDays(CHECK_INTERVAL_DAYS);
         }
 
         private static void recordCheckTime()
