@@ -129,7 +129,7 @@ namespace MireLio.Util.Content
                 return;
             }
 
-            deleteAndDownload(courseStatus);
+            download(courseStatus);
         }
 
         // Deletes a leftover zip for courseStatus then re-queues its download, so the user
@@ -284,7 +284,7 @@ namespace MireLio.Util.Content
             // Captured before anything changes, so the failure path knows whether an older copy is
             // installed. If true, that copy is kept; if false, the flags are cleared so the course
             // can be downloaded again.
-            bool hadExistingContent = courseStatus.downloaded;
+            bool hadExistingContent = courseStatus.downloaded || hasCourseFiles(courseStatus.id, contentDir, Settings.MAIN_BASE_FOLDER);
             try
             {
                 // Verify the archive, then install it into the content folder.
