@@ -193,7 +193,11 @@ namespace MireLio.Util
                 Console.WriteLine("File not found; Path = " + path);
                 return null;
             }
-            string contents = new System.IO.StreamReader(path).ReadToEnd();
+            string contents;
+            using (var reader = new System.IO.StreamReader(path))
+            {
+                contents = reader.ReadToEnd();
+            }
             if (!isEncrypted)
             {
                 return contents;
