@@ -19,6 +19,8 @@ namespace MireLio.Util {
         private readonly object saveLock = new object();
         private bool isSaving;
         private bool saveRequestedAgain;
+        private readonly object writeLock = new object();
+        private bool removedSinceSave;
 
         public static PendingExamService getInstance() {
             if (instance == null)
@@ -46,6 +48,7 @@ namespace MireLio.Util {
             // isSaving and saveRequestedAgain change only under saveLock, so at most one SaveLoop
             // runs at a time.
             lock (saveLock) {
+                removedSinceSave = false;
                 if (isSaving) {
                     saveRequestedAgain = true;
                     return;
@@ -65,11 +68,19 @@ namespace MireLio.Util {
                     saveRequestedAgain = false;
                 }
 
-                try {
-                    string json = JsonConvert.SerializeObject(examSession);
-                    settings.setValueAndSave(key(), JObject.Parse(json));
-                } catch (Exception ex) {
-                    Helpers.log("PendingExamService.save() error: " + ex.Message, false);
+                lock (writeLock) {
+                    bool skip;
+                    lock (saveLock) {
+                        skip = removedSinceSave;
+                    }
+                    if (!skip) {
+                        try {
+                            string json = JsonConvert.SerializeObject(examSession);
+                            settings.setValueAndSave(key(), JObject.Parse(json));
+                        } catch (Exception ex) {
+                            Helpers.log("PendingExamService.save() error: " + ex.Message, false);
+                        }
+                    }
                 }
             } while (ShouldSaveAgain());
         }
@@ -99,11 +110,17 @@ namespace MireLio.Util {
         }
 
         public void remove() {
-            var data = settings.getSettingsData();
-            var k = key();
-            if (data.ContainsKey(k)) {
-                data.Remove(k);
-                settings.saveSettings();
+            lock (writeLock) {
+                lock (saveLock) {
+                    removedSinceSave = true;
+                    saveRequestedAgain = false;
+                }
+                var data = settings.getSettingsData();
+                var k = key();
+                if (data.ContainsKey(k)) {
+                    data.Remove(k);
+                    settings.saveSettings();
+                }
             }
         }
     }
