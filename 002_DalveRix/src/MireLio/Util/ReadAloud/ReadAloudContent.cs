@@ -163,7 +163,7 @@ namespace MireLio.Util.ReadAloud
                     // the flag is set are skipped entirely.
                     if (Regex.IsMatch(token.Value, @"^<(script|style)\b", RegexOptions.IgnoreCase))
                         inNonSpoken = true;
-                    else if (Regex.IsMatch(token.Value, @"^</(script|style)\b", RegexOptions.IgnoreCase))
+                    else if (Regex.IsMatch(token.Value, @"</(script|style)\b", RegexOptions.IgnoreCase))
                         inNonSpoken = false;
 
                     // Tags separate words.
