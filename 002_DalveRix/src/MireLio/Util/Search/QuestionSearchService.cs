@@ -157,7 +157,7 @@ namespace MireLio.Util.Search
             // was cut and " ..." appended because the end was cut.
             int start = matchIndex < 70 ? 0 : matchIndex - 70;
             int end = Math.Min(text.Length, matchIndex + 170);
-            return (start == 0 ? "" : "... ") + text.Substring(start, end - start).Trim() + (end == text.Length ? "" : " ...");
+            return (start == 0 ? "" : "... ") + text.Substring(start, end - start).TrimEnd() + (end == text.Length ? "" : " ...");
         }
 
         private static int snippetMatchIndex(int matchIndex)
