@@ -159,8 +159,7 @@ namespace MireLio.Util.StudyCoach
                 // message words, so "revise maths" returns "Mathematics".
                 if (subjectAliases.TryGetValue(normalizedName, out string[] aliases))
                 {
-                    string[] words = normalizedText.Split(' ');
-                    if (aliases.Any(alias => words.Contains(alias)))
+                    if (containsAnyWord(normalizedText, aliases))
                     {
                         return name;
                     }
