@@ -22,6 +22,7 @@ namespace MireLio.Util
                 eventHandler(duration - counter);
                 counter++;
             }, Application.Current.Dispatcher);
+            dispatcherTimer.Stop();
         }
 
         /// <summary>
