@@ -65,7 +65,7 @@ namespace MireLio.Util.Users
             return activeProfile;
         }
 
-        public string activeLocalUserId => getActiveProfile().localUserId;
+        public string activeLocalUserId => getActiveProfile()?.localUserId;
 
         public void switchProfile(string localUserId)
         {
