@@ -17,7 +17,7 @@ namespace MireLio.Util.Users
         public static async Task registerIfNeeded()
         {
             var profile = ActiveUserService.getInstance().getActiveProfile();
-            if (!profile.isBaseUser || isRegisteredWithCurrentKey(profile))
+            if (profile == null || !profile.isBaseUser || isRegisteredWithCurrentKey(profile))
             {
                 return;
             }
@@ -110,7 +110,7 @@ namespace MireLio.Util.Users
         public static bool canActAsServerUser()
         {
             var active = ActiveUserService.getInstance().getActiveProfile();
-            return active.isBaseUser && active.serverId != null;
+            return active != null && active.isBaseUser && active.serverId != null;
         }
 
         private class RegisterAppUserData
