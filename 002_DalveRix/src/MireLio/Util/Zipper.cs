@@ -40,7 +40,10 @@ namespace MireLio.Util
             // percentage belongs to.
             bgWorker.ProgressChanged += delegate (object o, ProgressChangedEventArgs e)
             {
-                onUpdate.Invoke(e.ProgressPercentage, mode);
+                var reportedFolder = e.UserState as string;
+                int reportedMode = reportedFolder == Settings.UTME_BASE_FOLDER ? 1
+                    : reportedFolder == Settings.LITERATURE_BASE_FOLDER ? 2 : 3;
+                onUpdate.Invoke(e.ProgressPercentage, reportedMode);
             };
 
             bgWorker.DoWork += delegate (object o, DoWorkEventArgs e)
@@ -89,6 +92,11 @@ namespace MireLio.Util
             bgWorker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs e)
             {
                 Console.WriteLine("RunWorkerCompleted Completed");
+                if (e.Error != null)
+                {
+                    Console.WriteLine("Content extraction failed. Reason: " + e.Error.Message);
+                    onComplete.Invoke();
+                }
             };
 
             bgWorker.RunWorkerAsync();
@@ -120,7 +128,7 @@ namespace MireLio.Util
                     // Percentage of entries handled, e.g. entry 3 of 12 gives 3 / 0.12 = 25. An
                     // empty archive never enters the loop, so there is no division by zero.
                     int progressPercentage = (int)(entryNumber / (0.01 * count));
-                    backgroundWorker.ReportProgress(progressPercentage);
+                    backgroundWorker.ReportProgress(progressPercentage, directory);
                 }
             }
         }
