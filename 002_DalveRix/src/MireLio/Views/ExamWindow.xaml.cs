@@ -170,6 +170,7 @@ namespace MireLio.Views
 
             else if (e.Key == Key.S) {
                 if (submitKeyPressed) {
+                    submitKeyPressed = false;
                     SubmitButton_Click(null, null);
                     return;
                 }
