@@ -392,7 +392,7 @@ namespace MireLio.Views.Games
                 "Continue playing",
                 true);
 
-            if (!confirm && clockTimer != null)
+            if (!confirm && !isPaused && clockTimer != null)
                 clockTimer.Start();
 
             return confirm;
