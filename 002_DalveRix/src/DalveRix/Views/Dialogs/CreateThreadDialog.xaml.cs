@@ -50,7 +50,8 @@ namespace DalveRix.Views.Dialogs
             showStatus(response.message ?? "Thread posted successfully, waiting approval");
             // The short pause keeps the success message on screen before the dialog closes.
             await Task.Delay(700);
-            DialogResult = true;
+            if (IsVisible)
+                DialogResult = true;
         }
 
         private void showStatus(string message)

@@ -37,7 +37,8 @@ namespace DalveRix.Views.Dialogs
                 // The pause leaves the confirmation readable before setting DialogResult closes
                 // the window.
                 await System.Threading.Tasks.Task.Delay(900);
-                DialogResult = true;
+                if (IsVisible)
+                    DialogResult = true;
                 return;
             }
             // Re-enabled here regardless of what the loading callback last set.
