@@ -105,7 +105,8 @@ namespace MireLio.Util
             {
                 return true;
             }
-            var lastCheckDateTime = DateTime.Parse(lastCheck);
+            DateTime lastCheckDateTime;
+            if (!DateTime.TryParse(lastCheck, out lastCheckDateTime)) return true;
             var nextCheckDateTime = lastCheckDateTime.AddDays(ALLOWANCE_IN_DAYS);
 
             return DateTime.Now > nextCheckDateTime;
