@@ -116,11 +116,12 @@ namespace DalveRix.Views.Pages
 
         private void btnVideo_Click(object sender, RoutedEventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(result.question.video_link))
+            Uri videoUri;
+            // Only absolute http or https addresses are opened, with the shell's default handler.
+            if (Uri.TryCreate(result.question.video_link, UriKind.Absolute, out videoUri)
+                && (videoUri.Scheme == Uri.UriSchemeHttp || videoUri.Scheme == Uri.UriSchemeHttps))
             {
-                // On .NET Framework, Process.Start with a URL string opens it with the shell's
-                // default handler.
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(result.question.video_link) { UseShellExecute = true });
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(videoUri.AbsoluteUri) { UseShellExecute = true });
             }
         }
 
