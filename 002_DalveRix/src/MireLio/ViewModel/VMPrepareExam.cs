@@ -77,6 +77,10 @@ namespace MireLio.ViewModel {
             coursesList?.Where(course => course.selected).ToList().ForEach(courseSelected);
         }
 
+        public void onWindowShown() {
+            MyEventBus.subscribe(handleEvent);
+        }
+
         public void onWindowClosed() {
             MyEventBus.unSubscribe(handleEvent);
         }

@@ -30,6 +30,7 @@ namespace DalveRix.Views.Pages {
       Resources.Add("myConverter", vMPrepareExam.listCourseYearsConverter);
       vMPrepareExam.init();
       setOptionsCtrl.error += showStatus;
+      Loaded += (s, e) => vMPrepareExam.onWindowShown();
       Unloaded += Page_Unloaded;
     }
 

@@ -59,6 +59,7 @@ namespace DalveRix.Views.Pages
             setOptionsCtrl.error += showStatus;
             eventHandler = handleEvent;
             MyEventBus.subscribe(eventHandler);
+            Loaded += (s, e) => { MyEventBus.subscribe(eventHandler); setOptionsCtrl.error -= showStatus; setOptionsCtrl.error += showStatus; };
             Unloaded += Page_Unloaded;
             // Nothing is selected yet, so this shows the "No subject selected" text.
             updateSelectedSubjectsState();

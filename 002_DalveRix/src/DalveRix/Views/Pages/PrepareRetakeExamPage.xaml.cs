@@ -62,6 +62,7 @@ namespace DalveRix.Views.Pages
             eventHandler = handleEvent;
             // The handler is stored in a field so Page_Unloaded can unsubscribe the same delegate.
             MyEventBus.subscribe(eventHandler);
+            Loaded += (s, e) => MyEventBus.subscribe(eventHandler);
             Unloaded += Page_Unloaded;
         }
 

@@ -53,6 +53,7 @@ namespace DalveRix.Views.Pages
 
             eventHandler = new Action<EventMessage>(handleEvent);
             MyEventBus.subscribe(eventHandler);
+            this.Loaded += (s, e) => MyEventBus.subscribe(eventHandler);
             this.Unloaded += Page_Unloaded;
         }
 

@@ -66,7 +66,9 @@ namespace DalveRix.Views.Pages
 
             eventHandler = this.handleEvent;
             MyEventBus.subscribe(eventHandler);
-            // Unsubscribing on Unloaded stops a left page from reacting to later bus events.
+            // Unsubscribing on Unloaded stops a left page from reacting to later bus events, and
+            // Loaded subscribes again when the page is shown again.
+            Loaded += delegate { MyEventBus.subscribe(eventHandler); };
             Unloaded += delegate { MyEventBus.unSubscribe(eventHandler); };
         }
 
