@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Globalization;
 using DalveRix.Model;
 using DalveRix.Model.Exam;
 using MireLio.Model;
@@ -259,7 +260,7 @@ namespace DalveRix.Util.DB
         public static void markAsUploaded(ExamResult examResult)
         {
             // Stored in the layout the DATETIME column reads back; other text fails to read as a date.
-            update(examResult.id, new { uploaded_at = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
+            update(examResult.id, new { uploaded_at = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) });
         }
     }
 
@@ -289,24 +290,27 @@ namespace DalveRix.Util.DB
             using (var connection = new SQLiteConnection(DBCreator.getDbConnectionString()))
             {
                 connection.Open();
-                SQLiteCommand command = new SQLiteCommand(sqlQuery, connection);
-                command.Parameters.AddWithValue("@local_user_id", localUserId);
-
-                SQLiteDataReader reader = command.ExecuteReader();
                 var list = new List<TheoryExamResult>();
-
-                while (reader.Read())
+                using (SQLiteCommand command = new SQLiteCommand(sqlQuery, connection))
                 {
-                    // Fields come from the JSON blob. id, local_user_id and created_at are then
-                    // overwritten from the columns, because the JSON can hold stale values. For
-                    // example, insert serializes a new result while its id is still 0.
-                    var result = JsonConvert.DeserializeObject<TheoryExamResult>(reader["content"].ToString());
-                    // If the id text does not parse, id is left at 0.
-                    int.TryParse(reader["id"].ToString(), out int id);
-                    result.id = id;
-                    result.local_user_id = reader["local_user_id"] as string;
-                    result.created_at = reader["created_at"].ToString();
-                    list.Add(result);
+                    command.Parameters.AddWithValue("@local_user_id", localUserId);
+
+                    using (SQLiteDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            // Fields come from the JSON blob. id, local_user_id and created_at are then
+                            // overwritten from the columns, because the JSON can hold stale values. For
+                            // example, insert serializes a new result while its id is still 0.
+                            var result = JsonConvert.DeserializeObject<TheoryExamResult>(reader["content"].ToString());
+                            // If the id text does not parse, id is left at 0.
+                            int.TryParse(reader["id"].ToString(), out int id);
+                            result.id = id;
+                            result.local_user_id = reader["local_user_id"] as string;
+                            result.created_at = reader["created_at"].ToString();
+                            list.Add(result);
+                        }
+                    }
                 }
                 connection.Close();
                 return list;
@@ -531,30 +535,33 @@ namespace DalveRix.Util.DB
             using (var connection = new SQLiteConnection(DBCreator.getDbConnectionString()))
             {
                 connection.Open();
-                SQLiteCommand command = new SQLiteCommand(sqlQuery, connection);
-                command.Parameters.AddWithValue("@local_user_id", localUserId);
-                command.Parameters.AddWithValue("@course_id", courseId);
-
-                SQLiteDataReader reader = command.ExecuteReader();
-
-                while (reader.Read())
+                using (SQLiteCommand command = new SQLiteCommand(sqlQuery, connection))
                 {
-                    var ecr = new ExamCourseResult
+                    command.Parameters.AddWithValue("@local_user_id", localUserId);
+                    command.Parameters.AddWithValue("@course_id", courseId);
+
+                    using (SQLiteDataReader reader = command.ExecuteReader())
                     {
-                        id = Convert.ToInt32(reader["id"]),
-                        exam_result_id = Convert.ToInt32(reader["exam_result_id"]),
-                        local_user_id = reader["local_user_id"] as string,
-                        course_id = Convert.ToInt32(reader["course_id"]),
-                        course_code = reader["course_code"] as string,
-                        course_session_id = Convert.ToInt32(reader["course_session_id"]),
-                        selected_num_of_question = Convert.ToInt32(reader["selected_num_of_question"]),
-                        score_count = Convert.ToInt32(reader["score_count"]),
-                        score_percent = (float)Convert.ToDouble(reader["score_percent"]),
-                        total_attempted = Convert.ToInt32(reader["total_attempted"]),
-                        total_visited = Convert.ToInt32(reader["total_visited"]),
-                        created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss")
-                    };
-                    list.Add(ecr);
+                        while (reader.Read())
+                        {
+                            var ecr = new ExamCourseResult
+                            {
+                                id = Convert.ToInt32(reader["id"]),
+                                exam_result_id = Convert.ToInt32(reader["exam_result_id"]),
+                                local_user_id = reader["local_user_id"] as string,
+                                course_id = Convert.ToInt32(reader["course_id"]),
+                                course_code = reader["course_code"] as string,
+                                course_session_id = Convert.ToInt32(reader["course_session_id"]),
+                                selected_num_of_question = Convert.ToInt32(reader["selected_num_of_question"]),
+                                score_count = Convert.ToInt32(reader["score_count"]),
+                                score_percent = (float)Convert.ToDouble(reader["score_percent"]),
+                                total_attempted = Convert.ToInt32(reader["total_attempted"]),
+                                total_visited = Convert.ToInt32(reader["total_visited"]),
+                                created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss")
+                            };
+                            list.Add(ecr);
+                        }
+                    }
                 }
                 connection.Close();
             }
