@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using MireLio.Model;
 using static MireLio.Util.DBCreator;
@@ -66,19 +67,21 @@ namespace DalveRix.Util.DB
             using (var cnn = new SQLiteConnection(getDbConnectionString()))
             {
                 cnn.Open();
-                var command = new SQLiteCommand(query, cnn);
-                SQLiteDataReader reader = command.ExecuteReader();
-                while (reader.Read())
+                using (var command = new SQLiteCommand(query, cnn))
+                using (SQLiteDataReader reader = command.ExecuteReader())
                 {
-                    // isRead is true only for a stored 1; 0 or any other number reads as unread.
-                    list.Add(new AppNotification
+                    while (reader.Read())
                     {
-                        id = Convert.ToInt32(reader["id"]),
-                        message = reader["message"] as string,
-                        source = reader["source"] as string,
-                        isRead = Convert.ToInt32(reader["is_read"]) == 1,
-                        created_at = reader["created_at"] as string
-                    });
+                        // isRead is true only for a stored 1; 0 or any other number reads as unread.
+                        list.Add(new AppNotification
+                        {
+                            id = Convert.ToInt32(reader["id"]),
+                            message = reader["message"] as string,
+                            source = reader["source"] as string,
+                            isRead = Convert.ToInt32(reader["is_read"]) == 1,
+                            created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                        });
+                    }
                 }
                 cnn.Close();
             }
