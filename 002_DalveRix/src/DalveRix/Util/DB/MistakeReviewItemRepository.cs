@@ -264,15 +264,19 @@ namespace DalveRix.Util.DB
             // addForManualReview use the result to choose between insert and update. LIMIT 1
             // returns the first match if several exist.
             string query = "SELECT * FROM " + TABLE + " WHERE local_user_id = @local_user_id AND question_id = @question_id AND exam_content_id = @exam_content_id LIMIT 1";
-            var command = new SQLiteCommand(query, cnn) { Transaction = txn };
-            command.Parameters.AddWithValue("@local_user_id", localUserId);
-            command.Parameters.AddWithValue("@question_id", questionId);
-            command.Parameters.AddWithValue("@exam_content_id", examContentId);
+            using (var command = new SQLiteCommand(query, cnn) { Transaction = txn })
+            {
+                command.Parameters.AddWithValue("@local_user_id", localUserId);
+                command.Parameters.AddWithValue("@question_id", questionId);
+                command.Parameters.AddWithValue("@exam_content_id", examContentId);
 
-            SQLiteDataReader reader = command.ExecuteReader();
-            // Returns null when no row matches, which callers treat as a question not yet tracked.
-            if (!reader.Read()) return null;
-            return fromReader(reader);
+                using (SQLiteDataReader reader = command.ExecuteReader())
+                {
+                    // Returns null when no row matches, which callers treat as a question not yet tracked.
+                    if (!reader.Read()) return null;
+                    return fromReader(reader);
+                }
+            }
         }
 
         public static List<MistakeReviewItem> dueForActiveUser()

@@ -97,12 +97,16 @@ namespace DalveRix.Util.DB
             using (var cnn = new SQLiteConnection(getDbConnectionString()))
             {
                 cnn.Open();
-                var command = new SQLiteCommand(query, cnn);
-                command.Parameters.AddWithValue("@local_user_id", localUserId);
-                SQLiteDataReader reader = command.ExecuteReader();
-                while (reader.Read())
+                using (var command = new SQLiteCommand(query, cnn))
                 {
-                    dates.Add(reader["activity_date"] as string);
+                    command.Parameters.AddWithValue("@local_user_id", localUserId);
+                    using (SQLiteDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            dates.Add(reader["activity_date"] as string);
+                        }
+                    }
                 }
                 cnn.Close();
             }
