@@ -33,6 +33,15 @@ public class ContentTests
         (staging, files) => ContentArchiveInstaller.validateSubjects(staging, files, new Dictionary<int, string> { { 7, "ENG" } }, true));
 
     [Fact]
+    public void ReadingAContentFileLeavesItFreeToReplace()
+    {
+        var path = Path.GetTempFileName();
+        File.WriteAllText(path, "[]");
+        Assert.Equal("[]", FileReader.readFile(path, false));
+        using (File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+    }
+
+    [Fact]
     public void InstallsArchiveAndRefusesUnreadableOne()
     {
         var dest = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "content");

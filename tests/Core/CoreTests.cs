@@ -54,4 +54,12 @@ public class CoreTests
         // showChoice returns its unset field when the window closes with no button pressed.
         Assert.Equal(ConfirmChoice.Negative, default(ConfirmChoice));
     }
+
+    [Fact]
+    public void ReadAloudHighlightsTextAfterAScriptThatComparesWithLessThan()
+    {
+        string html = MireLio.Util.ReadAloud.ReadAloudContent.highlightPhrase("<script>if (a < b) x();</script><p>Visible text</p>", "Visible text");
+        Assert.Contains(">Visible text</span></p>", html);
+        Assert.StartsWith("<script>if (a < b) x();</script>", html);
+    }
 }

@@ -133,5 +133,19 @@ namespace DalveRix.Tests.Exam
             Assert.Equal(2, DalveRix.Util.DB.MistakeReviewItemRepository.findByQuestion(cnn, null, "ada", 3, 2).missed_count);
             Assert.Equal(-1, step("ben", "B"));
         }
+
+        [Fact]
+        public void mistakeReviewDueDateKeepsTheSqliteLayoutUnderAnotherCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+            try
+            {
+                using var cnn = openDb(DalveRix.Util.DB.MistakeReviewItemRepository.CREATE_TABLE);
+                DalveRix.Util.DB.MistakeReviewItemRepository.record(cnn, null, "ada", 3, answeredExam().examsList[0], question(2, "B", "C"));
+                Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$", DalveRix.Util.DB.MistakeReviewItemRepository.findByQuestion(cnn, null, "ada", 3, 2).next_review_date);
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
     }
 }

@@ -82,6 +82,7 @@ namespace DalveRix.Tests.Study
             Assert.Equal(StudyCoachIntent.SubjectRevision, revise.type);
             Assert.Equal("Mathematics", revise.subjectName);
             Assert.Contains("Focus on Algebra first", StudyCoachTemplateService.respond(revise, context));
+            Assert.Equal("Christian Religious Studies", StudyCoachIntentDetector.detect("help me revise christian religion", new[] { "Christian Religious Studies" }, null).subjectName);
         }
 
         [Theory]
