@@ -247,7 +247,7 @@ namespace MireLio
                 MessageBox.Show("There's an ongoing exam, you need to complete it before starting a new one");
                 return;
             }
-            PrepareExamWindow2 select = new PrepareExamWindow2("JAMB", new string[] { "English", "English Language" });
+            PrepareExamWindow select = new PrepareExamWindow("JAMB", new string[] { "English", "English Language" });
             select.Show();
 
         }
@@ -259,7 +259,7 @@ namespace MireLio
                 MessageBox.Show("There's an ongoing exam, you need to complete it before starting a new one");
                 return;
             }
-            PrepareExamWindow2 select = new PrepareExamWindow2("WAEC", null);
+            PrepareExamWindow select = new PrepareExamWindow("WAEC", null);
             select.Show();
 
         }
@@ -271,7 +271,7 @@ namespace MireLio
                 MessageBox.Show("There's an ongoing exam, you need to complete it before starting a new one");
                 return;
             }
-            PrepareExamWindow2 select = new PrepareExamWindow2("JAMB Literature", null);
+            PrepareExamWindow select = new PrepareExamWindow("JAMB Literature", null);
             select.Show();
 
         }
@@ -283,7 +283,7 @@ namespace MireLio
                 MessageBox.Show("There's an ongoing exam, you need to complete it before starting a new one");
                 return;
             }
-            PrepareExamWindow2 select = new PrepareExamWindow2("JAMB", new string[1] { "Lekki Headmaster" });
+            PrepareExamWindow select = new PrepareExamWindow("JAMB", new string[1] { "Lekki Headmaster" });
             select.Show();
 
         }
@@ -442,7 +442,7 @@ namespace MireLio
                 MessageBox.Show("There's an ongoing exam, you need to complete it before starting a new one");
                 return;
             }
-            PrepareExamWindow2 select = new PrepareExamWindow2("BECE", null);
+            PrepareExamWindow select = new PrepareExamWindow("BECE", null);
             select.Show();
             
         }
@@ -454,7 +454,7 @@ namespace MireLio
                 MessageBox.Show("There's an ongoing exam, you need to complete it before starting a new one");
                 return;
             }
-            PrepareExamWindow2 select = new PrepareExamWindow2("NCEE", null);
+            PrepareExamWindow select = new PrepareExamWindow("NCEE", null);
             select.Show();
         }
 

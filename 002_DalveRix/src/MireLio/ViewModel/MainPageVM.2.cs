@@ -44,7 +44,7 @@ namespace MireLio.ViewModel
 
         private void gotoPrepareExam(object param)
         {
-            PrepareExamWindow2 prepareExamWindow = new PrepareExamWindow2("JAMB", null);
+            PrepareExamWindow prepareExamWindow = new PrepareExamWindow("JAMB", null);
             prepareExamWindow.Show();
         }
 

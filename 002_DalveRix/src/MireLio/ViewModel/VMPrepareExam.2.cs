@@ -23,7 +23,7 @@ namespace MireLio.ViewModel
 {
     public class VMPrepareExam : INotifyPropertyChanged
     {
-        PrepareExamWindow2 prepareExamWindow2;
+        PrepareExamWindow prepareExamWindow;
         FileReader fileReader;
         public ObservableCollection<Course> _coursesList;
          ExamSession examSession;
@@ -42,10 +42,10 @@ namespace MireLio.ViewModel
         Dictionary<int, ItemSelectedCoursesCtrl> itemSelectedCourses = new Dictionary<int, ItemSelectedCoursesCtrl>();
         public ListCourseYearsConverter listCourseYearsConverter;
 
-        public VMPrepareExam(PrepareExamWindow2 prepareExamWindow2)
+        public VMPrepareExam(PrepareExamWindow prepareExamWindow)
         {
-            this.prepareExamWindow2 = prepareExamWindow2;
-            examSession = new ExamSession(prepareExamWindow2.activeContent, false);
+            this.prepareExamWindow = prepareExamWindow;
+            examSession = new ExamSession(prepareExamWindow.activeContent, false);
             genericCommand = new GenericCommand(executeCommand, null);
             fileReader = new FileReader(examSession.activeContent);
             listCourseYearsConverter = new ListCourseYearsConverter();
@@ -69,7 +69,7 @@ namespace MireLio.ViewModel
 
         public void init()
         {
-            prepareExamWindow2.setOptionsCtrl.setExamSession(examSession);
+            prepareExamWindow.setOptionsCtrl.setExamSession(examSession);
         }
        public void onWindowClosed()
         {
@@ -80,11 +80,11 @@ namespace MireLio.ViewModel
             ObservableCollection<Course> coursesList = JsonConvert.DeserializeObject<ObservableCollection<Course>>(fileReader.readAllCoursesFile());
             coursesList = filterContent(coursesList);
 
-            if(prepareExamWindow2.defaultSelectedCourses != null)
+            if(prepareExamWindow.defaultSelectedCourses != null)
             {
                 foreach (var item in coursesList)
                 {
-                    if (prepareExamWindow2.defaultSelectedCourses.Contains(item.course_code))
+                    if (prepareExamWindow.defaultSelectedCourses.Contains(item.course_code))
                     {
                             item.selected = true;
                     }
@@ -165,7 +165,7 @@ namespace MireLio.ViewModel
 
             List<Exams> examsList = new List<Exams>();
 
-            foreach (ItemSelectedCoursesCtrl btnContainer in prepareExamWindow2.selectedCourseContainer.Children)
+            foreach (ItemSelectedCoursesCtrl btnContainer in prepareExamWindow.selectedCourseContainer.Children)
             {
 
                 Exams exam = btnContainer.exam;
@@ -193,7 +193,7 @@ namespace MireLio.ViewModel
 
             ExamWindow examWindow = new ExamWindow(examSession);
             examWindow.Show();
-            prepareExamWindow2.Close();
+            prepareExamWindow.Close();
         }
 
         void courseSelected(Course course)
@@ -201,7 +201,7 @@ namespace MireLio.ViewModel
             if (itemSelectedCourses.ContainsKey(course.id))
             {
               
-                prepareExamWindow2.selectedCourseContainer.Children.Remove(itemSelectedCourses[course.id]);
+                prepareExamWindow.selectedCourseContainer.Children.Remove(itemSelectedCourses[course.id]);
                 itemSelectedCourses.Remove(course.id);
                 toggleVisibility();
                 return;
@@ -216,7 +216,7 @@ namespace MireLio.ViewModel
 
             ItemSelectedCoursesCtrl itemSelectedCourse = new ItemSelectedCoursesCtrl(course, courseYearsList, courseTopic);
             itemSelectedCourses.Add(course.id, itemSelectedCourse);
-            prepareExamWindow2.selectedCourseContainer.Children.Add(itemSelectedCourse);
+            prepareExamWindow.selectedCourseContainer.Children.Add(itemSelectedCourse);
             toggleVisibility();
 
         }
@@ -234,13 +234,13 @@ namespace MireLio.ViewModel
         {
             if (itemSelectedCourses == null || itemSelectedCourses.Count < 1)
             {
-                prepareExamWindow2.tbNoItemSelected.Visibility = Visibility.Visible;
-                prepareExamWindow2.selectedCourseContainer.Visibility = Visibility.Collapsed;
+                prepareExamWindow.tbNoItemSelected.Visibility = Visibility.Visible;
+                prepareExamWindow.selectedCourseContainer.Visibility = Visibility.Collapsed;
             }
             else
             {
-                prepareExamWindow2.tbNoItemSelected.Visibility = Visibility.Collapsed;
-                prepareExamWindow2.selectedCourseContainer.Visibility = Visibility.Visible;
+                prepareExamWindow.tbNoItemSelected.Visibility = Visibility.Collapsed;
+                prepareExamWindow.selectedCourseContainer.Visibility = Visibility.Visible;
             }
         }
 

@@ -22,7 +22,7 @@ namespace MireLio.ViewModel {
         private const int EVENT_START_EXAM = 3;
 
         private PrepareExamPage prepareExamPage;
-        private PrepareExamWindow2 prepareExamWindow2;
+        private PrepareExamWindow prepareExamWindow;
         private FileReader fileReader;
         public ObservableCollection<Course> _coursesList;
         private ExamSession examSession;
@@ -45,12 +45,12 @@ namespace MireLio.ViewModel {
         public VMPrepareExam(PrepareExamPage prepareExamPage) : this(prepareExamPage.activeContent, prepareExamPage, null) {
         }
 
-        public VMPrepareExam(PrepareExamWindow2 prepareExamWindow2) : this(prepareExamWindow2.activeContent, null, prepareExamWindow2) {
+        public VMPrepareExam(PrepareExamWindow prepareExamWindow) : this(prepareExamWindow.activeContent, null, prepareExamWindow) {
         }
 
-        private VMPrepareExam(string activeContent, PrepareExamPage prepareExamPage, PrepareExamWindow2 prepareExamWindow2) {
+        private VMPrepareExam(string activeContent, PrepareExamPage prepareExamPage, PrepareExamWindow prepareExamWindow) {
             this.prepareExamPage = prepareExamPage;
-            this.prepareExamWindow2 = prepareExamWindow2;
+            this.prepareExamWindow = prepareExamWindow;
             examSession = new ExamSession(activeContent, false);
             genericCommand = new GenericCommand(executeCommand, null);
             fileReader = new FileReader(examSession.activeContent);
@@ -59,10 +59,10 @@ namespace MireLio.ViewModel {
             showContent();
         }
 
-        private SetOptionsCtrl setOptionsCtrl => prepareExamPage?.setOptionsCtrl ?? prepareExamWindow2.setOptionsCtrl;
-        private Panel selectedCourseContainer => prepareExamPage?.selectedCourseContainer ?? prepareExamWindow2.selectedCourseContainer;
-        private TextBlock tbNoItemSelected => prepareExamPage?.tbNoItemSelected ?? prepareExamWindow2.tbNoItemSelected;
-        private string[] defaultSelectedCourses => prepareExamPage != null ? prepareExamPage.defaultSelectedCourses : prepareExamWindow2.defaultSelectedCourses;
+        private SetOptionsCtrl setOptionsCtrl => prepareExamPage?.setOptionsCtrl ?? prepareExamWindow.setOptionsCtrl;
+        private Panel selectedCourseContainer => prepareExamPage?.selectedCourseContainer ?? prepareExamWindow.selectedCourseContainer;
+        private TextBlock tbNoItemSelected => prepareExamPage?.tbNoItemSelected ?? prepareExamWindow.tbNoItemSelected;
+        private string[] defaultSelectedCourses => prepareExamPage != null ? prepareExamPage.defaultSelectedCourses : prepareExamWindow.defaultSelectedCourses;
 
         private void showStatus(string message) {
             if (prepareExamPage != null) prepareExamPage.showStatus(message); else MessageBox.Show(message);
@@ -169,9 +169,9 @@ namespace MireLio.ViewModel {
                 return;
             }
             examSession.examsList = examsList;
-            if (prepareExamWindow2 != null) {
+            if (prepareExamWindow != null) {
                 new ExamWindow(examSession).Show();
-                prepareExamWindow2.Close();
+                prepareExamWindow.Close();
                 return;
             }
             AppNavigationService.getInstance()?.navigateTo(new ExamPage(examSession), true);

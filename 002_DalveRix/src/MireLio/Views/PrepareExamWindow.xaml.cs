@@ -13,9 +13,9 @@ using System.Windows.Controls.Primitives;
 namespace MireLio.Views
 {
     /// <summary>
-    /// Interaction logic for PrepareExamWindow2.xaml
+    /// Interaction logic for PrepareExamWindow.xaml
     /// </summary>
-    public partial class PrepareExamWindow2 : Window {
+    public partial class PrepareExamWindow : Window {
 
         public VMPrepareExam vMPrepareExam { get; set; }
 
@@ -24,7 +24,7 @@ namespace MireLio.Views
         /// <summary>
         /// defaultSelectedCourses is null when no courses are preselected.
         /// </summary>
-        public PrepareExamWindow2(string activeContent, string[] defaultSelectedCourses = null) {
+        public PrepareExamWindow(string activeContent, string[] defaultSelectedCourses = null) {
            
             this.activeContent = activeContent;
             this.defaultSelectedCourses = defaultSelectedCourses;
