@@ -45,8 +45,8 @@ namespace MireLio.Util.Content
         private static bool canCheck()
         {
             var settingsData = Settings.getInstance().getSettingsData();
-            string last = settingsData.ContainsKey("last_content_update_check")
-                ? (string)settingsData.GetValue("last_content_update_check")
+            string last = settingsData.ContainsKey(Settings.KEY_LAST_CONTENT_UPDATE_CHECK)
+                ? (string)settingsData.GetValue(Settings.KEY_LAST_CONTENT_UPDATE_CHECK)
                 : "";
             if (string.IsNullOrEmpty(last)) return true;
             // The value is written with ToString and read back with DateTime.TryParse. For example, a
@@ -60,7 +60,7 @@ namespace MireLio.Util.Content
         {
             var settings = Settings.getInstance();
             var settingsData = settings.getSettingsData();
-            settingsData["last_content_update_check"] = DateTime.Now.ToString();
+            settingsData[Settings.KEY_LAST_CONTENT_UPDATE_CHECK] = DateTime.Now.ToString();
             settings.saveSettings();
         }
     }
