@@ -76,22 +76,22 @@ namespace MireLio.Util
         {
             long lastUpdateId = 0;
             
-            var a = settingsObj.getSettingsData();
-            if (a.ContainsKey(Settings.KEY_LAST_ANNOUNCEMENT_ID))
+            var settingsData = settingsObj.getSettingsData();
+            if (settingsData.ContainsKey(Settings.KEY_LAST_ANNOUNCEMENT_ID))
             {
-                lastUpdateId = (long)a.GetValue(Settings.KEY_LAST_ANNOUNCEMENT_ID);
+                lastUpdateId = (long)settingsData.GetValue(Settings.KEY_LAST_ANNOUNCEMENT_ID);
             }
 
             return lastUpdateId;
         }
 
         private void updateLastCheckTime(long lastUpdateId) {
-            var a = settingsObj.getSettingsData();
-            a[Settings.KEY_LAST_ANNOUNCEMENT_CHECK] = DateTime.Now.ToString();
+            var settingsData = settingsObj.getSettingsData();
+            settingsData[Settings.KEY_LAST_ANNOUNCEMENT_CHECK] = DateTime.Now.ToString();
 
             if (lastUpdateId > 0)
             {
-                a[Settings.KEY_LAST_ANNOUNCEMENT_ID] = lastUpdateId;
+                settingsData[Settings.KEY_LAST_ANNOUNCEMENT_ID] = lastUpdateId;
             }
 
             settingsObj.saveSettings();
@@ -99,8 +99,8 @@ namespace MireLio.Util
 
         private bool canCheck()
         {
-            var a = settingsObj.getSettingsData();
-            string lastCheck = (a.ContainsKey(Settings.KEY_LAST_ANNOUNCEMENT_CHECK)) ? (string)settingsObj.getSettingsData().GetValue(Settings.KEY_LAST_ANNOUNCEMENT_CHECK) : "";
+            var settingsData = settingsObj.getSettingsData();
+            string lastCheck = (settingsData.ContainsKey(Settings.KEY_LAST_ANNOUNCEMENT_CHECK)) ? (string)settingsObj.getSettingsData().GetValue(Settings.KEY_LAST_ANNOUNCEMENT_CHECK) : "";
             if (string.IsNullOrEmpty(lastCheck))
             {
                 return true;
