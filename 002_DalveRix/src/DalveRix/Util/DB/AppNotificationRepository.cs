@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using System.Globalization;
 using System.Runtime.CompilerServices;
 using MireLio.Model;
 using static MireLio.Util.DBCreator;
@@ -79,7 +78,7 @@ namespace DalveRix.Util.DB
                             message = reader["message"] as string,
                             source = reader["source"] as string,
                             isRead = Convert.ToInt32(reader["is_read"]) == 1,
-                            created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                            created_at = dateText(reader["created_at"])
                         });
                     }
                 }

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SQLite;
-using System.Globalization;
 using MireLio.Model;
 using MireLio.Model.Exam;
 using MireLio.Util;
@@ -152,7 +151,7 @@ namespace DalveRix.Util.DB
                         topic_id = Convert.ToInt32(reader["topic_id"]),
                         topic = reader["topic"] as string,
                         session = reader["session"] as string,
-                        created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                        created_at = DBHelper.dateText(reader["created_at"])
                     });
                 }
                 }

@@ -5,12 +5,20 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.Globalization;
 using System.Linq;
 
 namespace DalveRix.Util.DB
 {
     public static class DBHelper
     {
+        /// <summary>
+        /// A date, or a DATETIME column's value, as text in the layout SQLite's datetime() writes,
+        /// whatever the current culture. Any other value comes back as a string, or null.
+        /// </summary>
+        public static string dateText(object value) =>
+            value is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : value as string;
+
         /// <summary>
         /// The columns to use: the object's property names, kept to those in fillable when fillable
         /// is given.

@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SQLite;
-using System.Globalization;
 using DalveRix.Model;
 using DalveRix.Model.Exam;
 using MireLio.Model;
@@ -260,7 +259,7 @@ namespace DalveRix.Util.DB
         public static void markAsUploaded(ExamResult examResult)
         {
             // Stored in the layout the DATETIME column reads back; other text fails to read as a date.
-            update(examResult.id, new { uploaded_at = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) });
+            update(examResult.id, new { uploaded_at = DBHelper.dateText(DateTime.Now) });
         }
     }
 

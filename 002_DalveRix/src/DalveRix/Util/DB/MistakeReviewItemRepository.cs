@@ -11,7 +11,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using System.Globalization;
 using System.Runtime.CompilerServices;
 using MireLio.Model;
 using MireLio.Model.Exam;
@@ -63,7 +62,7 @@ namespace DalveRix.Util.DB
         /// comparisons in the due queries line up.
         /// </summary>
         private static string nowUtc() =>
-            DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            dateText(DateTime.UtcNow);
 
         /// <summary>
         /// Due date for a ladder step, counted from now in UTC. index must be 0 to
@@ -71,13 +70,7 @@ namespace DalveRix.Util.DB
         /// gives now plus 7 days.
         /// </summary>
         private static string dueDateForIndex(int index) =>
-            DateTime.UtcNow.AddDays(REVIEW_INTERVALS_IN_DAYS[index]).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-
-        /// <summary>
-        /// Returns a DATETIME column value as text in the same layout as nowUtc.
-        /// </summary>
-        private static string readDateText(object value) =>
-            value is DateTime d ? d.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : value as string;
+            dateText(DateTime.UtcNow.AddDays(REVIEW_INTERVALS_IN_DAYS[index]));
 
         /// <summary>
         /// Records the outcome of an answered question. Unanswered questions are skipped.
@@ -358,9 +351,9 @@ namespace DalveRix.Util.DB
                 topic_id = Convert.ToInt32(reader["topic_id"]),
                 interval_index = Convert.ToInt32(reader["interval_index"]),
                 missed_count = Convert.ToInt32(reader["missed_count"]),
-                next_review_date = readDateText(reader["next_review_date"]),
+                next_review_date = dateText(reader["next_review_date"]),
                 last_outcome = reader["last_outcome"] as string,
-                created_at = readDateText(reader["created_at"]),
+                created_at = dateText(reader["created_at"]),
             };
         }
 

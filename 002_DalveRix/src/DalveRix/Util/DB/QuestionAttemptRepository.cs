@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SQLite;
-using System.Globalization;
 using MireLio.Model;
 using MireLio.Model.Exam;
 using MireLio.Util;
@@ -180,7 +179,7 @@ namespace DalveRix.Util.DB
                         is_attempted = Convert.ToInt32(reader["is_attempted"]) == 1,
                         is_correct = Convert.ToInt32(reader["is_correct"]) == 1,
                         time_spent = Convert.ToInt32(reader["time_spent"]),
-                        created_at = Convert.ToDateTime(reader["created_at"]).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)
+                        created_at = DBHelper.dateText(reader["created_at"])
                     });
                 }
                 }
@@ -195,8 +194,8 @@ namespace DalveRix.Util.DB
             // that CURRENT_TIMESTAMP writes, so the text comparison orders correctly.
             return aggregateByCourseCore(localUserId, "AND created_at BETWEEN @from AND @to",
                 command => {
-                    command.Parameters.AddWithValue("@from", fromUtc.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
-                    command.Parameters.AddWithValue("@to", toUtc.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+                    command.Parameters.AddWithValue("@from", DBHelper.dateText(fromUtc));
+                    command.Parameters.AddWithValue("@to", DBHelper.dateText(toUtc));
                 });
         }
 
@@ -206,7 +205,7 @@ namespace DalveRix.Util.DB
             // Inclusive upper bound on the stored text, so an asOf at 00:00:00 leaves out rows
             // written later that same day.
             return aggregateByCourseCore(localUserId, "AND created_at <= @asOf",
-                command => command.Parameters.AddWithValue("@asOf", asOfUtc.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)));
+                command => command.Parameters.AddWithValue("@asOf", DBHelper.dateText(asOfUtc)));
         }
 
         // Shared core behind the plain, range-restricted, and date-capped course aggregations.
@@ -276,8 +275,8 @@ namespace DalveRix.Util.DB
                 {
                 cmd.Parameters.AddWithValue("@local_user_id", localUserId);
                 cmd.Parameters.AddWithValue("@exam_content_id", activeExamContentId());
-                cmd.Parameters.AddWithValue("@from", fromUtc.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
-                cmd.Parameters.AddWithValue("@to", toUtc.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+                cmd.Parameters.AddWithValue("@from", DBHelper.dateText(fromUtc));
+                cmd.Parameters.AddWithValue("@to", DBHelper.dateText(toUtc));
                 using (SQLiteDataReader reader = cmd.ExecuteReader())
                 if (reader.Read())
                 {

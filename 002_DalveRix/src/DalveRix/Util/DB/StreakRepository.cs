@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using System.Globalization;
 using System.Runtime.CompilerServices;
 using MireLio.Model.Streak;
 using static MireLio.Util.DBCreator;
@@ -136,7 +135,7 @@ namespace DalveRix.Util.DB
                                 local_user_id = reader["local_user_id"] as string,
                                 streak_type = reader["streak_type"] as string,
                                 activity_date = reader["activity_date"] as string,
-                                created_at = reader["created_at"] is DateTime createdAt ? createdAt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : reader["created_at"] as string,
+                                created_at = dateText(reader["created_at"]),
                             });
                         }
                     }
