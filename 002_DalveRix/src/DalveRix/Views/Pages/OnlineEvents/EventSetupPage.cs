@@ -328,6 +328,7 @@ namespace DalveRix.Views.Pages.OnlineEvents
                 var payload = new Dictionary<string, object>
                 {
                     { "request_key", requestKey },
+                    { "package_id", packageId.Value },
                     { "title", txtTitle.Text.Trim() },
                     { "description", txtDescription.Text.Trim() },
                     { "duration", int.Parse(txtDuration.Text.Trim()) },
