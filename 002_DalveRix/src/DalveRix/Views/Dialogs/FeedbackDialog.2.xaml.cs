@@ -27,7 +27,7 @@ namespace DalveRix.Views.Dialogs
         }
 
         /// <summary>
-        /// Network and HTTP exceptions become an unsuccessful response carrying their message. An
+        /// Network, HTTP and JSON exceptions become an unsuccessful response carrying their message. An
         /// empty body deserializes to null, which feedback() turns into the customer care notice.
         /// </summary>
         private async Task<BaseResponse> uploadFeedback(List<KeyValuePair<string, string>> values)
@@ -40,12 +40,12 @@ namespace DalveRix.Views.Dialogs
                     var content = new FormUrlEncodedContent(values);
                     var response = await client.PostAsync("https://studyhub.example/api/feedback/store", content);
                     responseString = await response.Content.ReadAsStringAsync();
+                    return JsonConvert.DeserializeObject<BaseResponse>(responseString);
                 }
                 catch (Exception e)
                 {
                     return new BaseResponse(false, "Error: " + e.Message);
                 }
-                return JsonConvert.DeserializeObject<BaseResponse>(responseString);
             }
         }
 
