@@ -122,7 +122,8 @@ namespace MireLio.Util
                 return true;
             }
 
-            DateTime originalDate = DateTime.Parse(prevTime);
+            DateTime originalDate;
+            if (!DateTime.TryParse(prevTime, out originalDate)) return true;
             DateTime tomorrow = originalDate.AddDays(ALLOWANCE_IN_DAYS);
 
             // Compare tomorrow with now to see if the allowance has passed.
