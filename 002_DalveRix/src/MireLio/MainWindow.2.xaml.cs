@@ -427,9 +427,8 @@ namespace MireLio
        
         private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
         {
-            // On .NET Framework, Process.Start with a URL goes through the shell and opens the
-            // default browser.
-            Process.Start(e.Uri.AbsoluteUri);
+            // UseShellExecute hands the URL to the shell, which opens the default browser.
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             // Marking the event handled stops the hyperlink from also trying to navigate this
             // window.
             e.Handled = true;

@@ -66,7 +66,7 @@ namespace DalveRix.UserControls
 
         private void SalesPointClick(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(MireLio.Util.KStrings.SALESPOINT_WEB_PAGE);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MireLio.Util.KStrings.SALESPOINT_WEB_PAGE) { UseShellExecute = true });
         }
 
         private void ResultHistoryClick(object sender, RoutedEventArgs e)
@@ -122,15 +122,15 @@ namespace DalveRix.UserControls
 
         private void ContactUsClick(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(KStrings.WEBSITE);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(KStrings.WEBSITE) { UseShellExecute = true });
         }
         private void FacebookClick(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(KStrings.FACEBOOK_PAGE);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(KStrings.FACEBOOK_PAGE) { UseShellExecute = true });
         }
         private void YoutubeChannelClick(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(KStrings.YOUTUBE_PAGE);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(KStrings.YOUTUBE_PAGE) { UseShellExecute = true });
         }
 
 

@@ -35,7 +35,7 @@ namespace DalveRix.UserControls.Home
             query["vendor"] = KStrings.PARTNER_USERNAME;
             uriBuilder.Query = query.ToString();
             string url = uriBuilder.ToString();
-            Process.Start(url);
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
     }
 }
